@@ -26,12 +26,7 @@ namespace TorraNor.FODDs.eicSub2404
         ///</remarks>
         public static Object CreateObject(string ProgID)
         {
-            //Create type based on progID:
-            Type type = Type.GetTypeFromProgID(ProgID);
-            //Create object based on type:
-            Object obj = Activator.CreateInstance(type);
-            //Return object
-            return obj;
+            return Microsoft.VisualBasic.Interaction.CreateObject(ProgID, "");
         }
 
         public static bool IsLogFileHarvest(string logFile)

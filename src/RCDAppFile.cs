@@ -9,7 +9,6 @@ using System.Windows;
 using System.Runtime.InteropServices;
 using System.Globalization;
 
-using RCDPublisherInterfaces;
 
 using JohnDeere.EquipmentInterface;
 using JohnDeere.EquipmentInterface.Domain;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using TorraNor.COM.FODM;
 using TorraNor.COM.UOM;
-using TorraNor.FODDs.eicSub;
 using Microsoft.Win32;
 using JohnDeere.EquipmentInterface;
 using JohnDeere.EquipmentInterface.Domain;

@@ -81,7 +81,7 @@ namespace TorraNor.FODDs.eicSub2404
         #endregion
         #region IfoFODDDescription1 Members
 
-        private string _progID = "eicFOD.eicDescriptions";
+        private string _progID = "eicSub2404.eicDescriptions";
         public string ProgID
         {
             get
@@ -258,7 +258,7 @@ namespace TorraNor.FODDs.eicSub2404
         {
             eicDescription Desc = new eicDescription();
             Desc.Key = "GS2Publisher";
-            Desc.ProgID = "eicFOD.eicWriter";
+            Desc.ProgID = "eicSub2404.eicWriter";
             Desc.Name = "Deere GS2 Publisher";
             Desc.IsPublisher = true;
             Desc.IsFODD = false;
@@ -267,7 +267,7 @@ namespace TorraNor.FODDs.eicSub2404
 
             Desc = new TorraNor.FODDs.eicSub2404.eicDescription();
             Desc.Key = "GS2GrainYield";
-            Desc.ProgID = "eicFOD.eicYield";
+            Desc.ProgID = "eicSub2404.eicYield";
             Desc.Name = "Deere GS2 Grain Yield";
             Desc.CanConfigure = false;
             Desc.DataFilter = FODM_DataFilters.foeDataFilterCompatible | FODM_DataFilters.foeDataFilterSummaries;
@@ -280,7 +280,7 @@ namespace TorraNor.FODDs.eicSub2404
             Desc = new TorraNor.FODDs.eicSub2404.eicDescription();
             Desc.Key = "GS2CottonYield";
             // Grain and cotton use the same ProgID and differ only in Context.
-            Desc.ProgID = "eicFOD.eicYield";
+            Desc.ProgID = "eicSub2404.eicYield";
             Desc.Name = "Deere GS2 Cotton Yield";
             Desc.CanConfigure = false;
             Desc.DataFilter = FODM_DataFilters.foeDataFilterCompatible | FODM_DataFilters.foeDataFilterSummaries;
@@ -292,7 +292,7 @@ namespace TorraNor.FODDs.eicSub2404
 
             Desc = new TorraNor.FODDs.eicSub2404.eicDescription();
             Desc.Key = "GS2App";
-            Desc.ProgID = "eicFOD.eicApp";
+            Desc.ProgID = "eicSub2404.eicApp";
             Desc.Name = "Deere GS2 Application";
             Desc.CanConfigure = false;
             Desc.DataFilter = FODM_DataFilters.foeDataFilterCompatible | FODM_DataFilters.foeDataFilterRegions;
@@ -305,7 +305,7 @@ namespace TorraNor.FODDs.eicSub2404
 
             Desc = new TorraNor.FODDs.eicSub2404.eicDescription();
             Desc.Key = "GS2SetupReader";
-            Desc.ProgID = "eicFOD.eicSetupReader";
+            Desc.ProgID = "eicSub2404.eicSetupReader";
             Desc.Name = "Deere GS2 Setup Reader";
             Desc.CanConfigure = false;
             Desc.DataFilter = FODM_DataFilters.foeDataFilterPoint;
@@ -317,14 +317,11 @@ namespace TorraNor.FODDs.eicSub2404
         }
 
         /// <summary>
-        /// GetTypeFromProgID returns null for an unregistered ProgID, and CreateInstance then
-        /// throws.
+        /// Creates through Common.CreateObject, which throws for an unregistered ProgID.
         /// </summary>
         private object CreateObject(string ProgID)
         {
-            Type type = Type.GetTypeFromProgID(ProgID);
-            object obj = Activator.CreateInstance(type);
-            return obj;
+            return Common.CreateObject(ProgID);
         } 
         #endregion
     }
@@ -364,7 +361,7 @@ namespace TorraNor.FODDs.eicSub2404
         }
 
         private string m_sContext = "";
-        private string _progID = "eicFOD.eicDescription";
+        private string _progID = "eicSub2404.eicDescription";
 
         private string _description = "";
         public string Description

@@ -132,7 +132,7 @@ namespace TorraNor.FODDs.eicSub2404
         {
             // Returns null when the file is missing or any read step throws, so the caller never
             // gets a partly loaded summary.
-            IfoSummaryLoader3 summaryLoader = (IfoSummaryLoader3)TorraNor.COM.Common.CreateObject("FODM.foSummaryLoader");
+            IfoSummaryLoader3 summaryLoader = (IfoSummaryLoader3)Common.CreateObject("FODM.foSummaryLoader");
             if (ReadSetupIntoLoader(summaryLoader, filename))
                 return summaryLoader.Summary;
             return null;
@@ -167,6 +167,7 @@ namespace TorraNor.FODDs.eicSub2404
                     // A fertilizer type erid that appears twice makes Dictionary.Add throw. The
                     // catch below then turns the whole read into false.
                     ReadFertilizers(loader, xmlDoc);
+                    ReadChemicals(loader, xmlDoc);
                     return true;
                 }
                 catch (System.Exception exc)
@@ -279,7 +280,7 @@ namespace TorraNor.FODDs.eicSub2404
             // match.
             if (curvedTrackNode.Name.ToLower() == "curvedtrackline")
             {
-                fileName = (string)TorraNor.COM.Common.XML_ValueFromAttribute("fileName", curvedTrackNode, string.Empty);
+                fileName = (string)Common.XML_ValueFromAttribute("fileName", curvedTrackNode, string.Empty);
                 // Ensure the extension is correct 
                 if(fileName.Length > 0)
                     fileName = System.IO.Path.ChangeExtension(fileName, "fdShape");
@@ -291,11 +292,11 @@ namespace TorraNor.FODDs.eicSub2404
             XmlNodeList clients = xmlDoc.GetElementsByTagName("Client");
             foreach (XmlNode client in clients)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", client, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", client, new Guid());
                 if (erid.ToString().Length > 2)
                 {
                     // The client's erid serves as both the domain key and its GUID.
-                    IfoDomain domain = loader.AddDomainEx(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", client, ""),
+                    IfoDomain domain = loader.AddDomainEx(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", client, ""),
                                                 FODM_DomainTypes.FODM_DomainType_Client, "", "", "");
                     domain.GUID = erid.ToString();
                 }
@@ -307,12 +308,12 @@ namespace TorraNor.FODDs.eicSub2404
             XmlNodeList farms = xmlDoc.GetElementsByTagName("Farm");
             foreach (XmlNode farm in farms)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", farm, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", farm, new Guid());
                 if (erid.ToString().Length > 2)
                 {
-                    Guid clientRef = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("clientRef", farm, new Guid());
+                    Guid clientRef = (Guid)Common.XML_ValueFromAttribute("clientRef", farm, new Guid());
                     // A farm without a clientRef gets the default Guid string as its parent key.
-                    IfoDomain domain = loader.AddDomainEx(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", farm, ""),
+                    IfoDomain domain = loader.AddDomainEx(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", farm, ""),
                                                 FODM_DomainTypes.FODM_DomainType_Farm, clientRef.ToString(), "", "");
                     domain.GUID = erid.ToString();
                 }
@@ -324,17 +325,17 @@ namespace TorraNor.FODDs.eicSub2404
             XmlNodeList fields = xmlDoc.GetElementsByTagName("Field");
             foreach (XmlNode field in fields)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", field, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", field, new Guid());
                 if (erid.ToString().Length > 2)
                 {
-                    Guid farmRef = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("farmRef", field, new Guid());
-                    IfoDomain domain = loader.AddDomainEx(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", field, ""),
+                    Guid farmRef = (Guid)Common.XML_ValueFromAttribute("farmRef", field, new Guid());
+                    IfoDomain domain = loader.AddDomainEx(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", field, ""),
                                                 FODM_DomainTypes.FODM_DomainType_Field, farmRef.ToString(), "", "");
                     
                     if (domain != null)
                     {
                         // A field with no Area child leaves ReportedArea unchanged.
-                        LoadUOMValue(domain.ReportedArea, TorraNor.COM.Common.XML_SearchForChild("Area", field));
+                        LoadUOMValue(domain.ReportedArea, Common.XML_SearchForChild("Area", field));
                         domain.GUID = erid.ToString();
                         // An empty string here means no boundary catalog, no Boundary entry, no
                         // shapes, or a read error.
@@ -431,7 +432,7 @@ namespace TorraNor.FODDs.eicSub2404
                     XmlNode boundary = boundaries[0];
                     Debug.WriteLine(boundary.InnerXml);
                     Debug.WriteLine(boundary.OuterXml);
-                    return (string)TorraNor.COM.Common.XML_ValueFromAttribute("fileName", boundary, @"");
+                    return (string)Common.XML_ValueFromAttribute("fileName", boundary, @"");
                 }
                 else
                     return "";
@@ -472,10 +473,10 @@ namespace TorraNor.FODDs.eicSub2404
             XmlNodeList tasks = xmlDoc.GetElementsByTagName("Task");
             foreach (XmlNode task in tasks)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", task, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", task, new Guid());
                 if (erid.ToString().Length > 2)
                 {
-                    IfoTask ifoTask = loader.AddTask(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", task, ""), "");
+                    IfoTask ifoTask = loader.AddTask(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", task, ""), "");
                     // The GUID is copied from the key the loader assigned, not from erid directly.
                     ifoTask.GUID = ifoTask.Key;
                 }
@@ -487,10 +488,10 @@ namespace TorraNor.FODDs.eicSub2404
             XmlNodeList operators = xmlDoc.GetElementsByTagName("Operator");
             foreach (XmlNode iOperator in operators)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", iOperator, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", iOperator, new Guid());
                 if (erid.ToString().Length > 2)
                 {
-                    IfoOperator ifoOperator = loader.AddOperator(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", iOperator, ""), "");
+                    IfoOperator ifoOperator = loader.AddOperator(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", iOperator, ""), "");
                     ifoOperator.GUID = ifoOperator.Key;
                 }
             }
@@ -505,25 +506,25 @@ namespace TorraNor.FODDs.eicSub2404
             {
                 // A MachineType erid that appears twice throws here and ends the whole setup read.
                 theMachineTypes.Add(
-                    (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", machineType, new Guid()),
-                    (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", machineType, ""));
+                    (Guid)Common.XML_ValueFromAttribute("erid", machineType, new Guid()),
+                    (string)Common.XML_ValueFromAttribute("name", machineType, ""));
             }
 
             XmlNodeList machines = xmlDoc.GetElementsByTagName("Machine");
             foreach (XmlNode machine in machines)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", machine, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", machine, new Guid());
                 if (erid.ToString().Length > 2)
                 {
                     // The final argument is true for machines here and false for implements below.
                     // That is the only difference when both are added.
-                    IfoMachine ifoMachine = loader.AddMachine(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", machine, ""), "", true);
+                    IfoMachine ifoMachine = loader.AddMachine(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", machine, ""), "", true);
                     ifoMachine.GUID = ifoMachine.Key;
                     typeName = "";
                     // TryGetValue sets typeName to null on a miss. SubType is only assigned on a
                     // hit, so unmatched machines keep their default SubType.
                     if (theMachineTypes.TryGetValue(
-                        (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("machineTypeRef", machine, new Guid()), out typeName))
+                        (Guid)Common.XML_ValueFromAttribute("machineTypeRef", machine, new Guid()), out typeName))
                     {
                         ifoMachine.SubType = typeName;
                     }
@@ -536,20 +537,20 @@ namespace TorraNor.FODDs.eicSub2404
             foreach (XmlNode machineType in machineTypes)
             {
                 theMachineTypes.Add(
-                    (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", machineType, new Guid()),
-                    (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", machineType, ""));
+                    (Guid)Common.XML_ValueFromAttribute("erid", machineType, new Guid()),
+                    (string)Common.XML_ValueFromAttribute("name", machineType, ""));
             }
             XmlNodeList implements = xmlDoc.GetElementsByTagName("Implement");
             foreach (XmlNode implement in implements)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", implement, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", implement, new Guid());
                 if (erid.ToString().Length > 2)
                 {
-                    IfoMachine ifoImplement = loader.AddMachine(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", implement, ""), "", false);
+                    IfoMachine ifoImplement = loader.AddMachine(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", implement, ""), "", false);
                     ifoImplement.GUID = ifoImplement.Key;
                     typeName = "";
                     if (theMachineTypes.TryGetValue(
-                        (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("implementTypeRef", implement, new Guid()), out typeName))
+                        (Guid)Common.XML_ValueFromAttribute("implementTypeRef", implement, new Guid()), out typeName))
                     {
                         ifoImplement.SubType = typeName;
                     }
@@ -565,19 +566,19 @@ namespace TorraNor.FODDs.eicSub2404
             foreach (XmlNode fertType in fertTypes)
             {
                 types.Add(
-                    (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", fertType, new Guid()),
-                    (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", fertType, ""));
+                    (Guid)Common.XML_ValueFromAttribute("erid", fertType, new Guid()),
+                    (string)Common.XML_ValueFromAttribute("name", fertType, ""));
             }
 
             XmlNodeList fertilizers = xmlDoc.GetElementsByTagName("Fertilizer");
             foreach (XmlNode fert in fertilizers)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", fert, new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", fert, new Guid());
                 if (erid.ToString().Length > 2)
                 {
                     ImpsUOM uom = null;
                     FODM_ProductForms form = FODM_ProductForms.FODM_ProductForm_Unknown;
-                    string matterial = (string)TorraNor.COM.Common.XML_ValueFromAttribute("materialClassification", fert, "");
+                    string matterial = (string)Common.XML_ValueFromAttribute("materialClassification", fert, "");
                     // Material is compared case-sensitively. Only "Liquid" (litres per hectare)
                     // and "Dry" (kilograms) are accepted. Anything else leaves uom null and the
                     // fertilizer is skipped.
@@ -593,7 +594,7 @@ namespace TorraNor.FODDs.eicSub2404
                     }
                     if(uom != null)
                     {
-                        IfoProduct ifoFert = loader.AddProductEx(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", fert, ""), "",
+                        IfoProduct ifoFert = loader.AddProductEx(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", fert, ""), "",
                                                             uom, FODM_ProductTypes.FODM_ProductType_Fertilizer,
                                                             form, null);
                         ifoFert.GUID = ifoFert.Key;
@@ -601,7 +602,7 @@ namespace TorraNor.FODDs.eicSub2404
                         // The lookup uses the attribute name exactly as spelled here. A reference
                         // that is absent or does not match leaves SubType unset.
                         if (types.TryGetValue(
-                            (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("fertillizerTypeRef", fert, new Guid()), out typeName))
+                            (Guid)Common.XML_ValueFromAttribute("fertillizerTypeRef", fert, new Guid()), out typeName))
                         {
                             ifoFert.SubType = typeName;
                         }
@@ -622,19 +623,19 @@ namespace TorraNor.FODDs.eicSub2404
             foreach (XmlNode chemType in chemTypes)
             {
                 types.Add(
-                    (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", chemType, new Guid()),
-                    (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", chemType, ""));
+                    (Guid)Common.XML_ValueFromAttribute("erid", chemType, new Guid()),
+                    (string)Common.XML_ValueFromAttribute("name", chemType, ""));
             }
 
             XmlNodeList chemicals = xmlDoc.GetElementsByTagName("Chemical");
             foreach (XmlNode chem in chemicals)
             {
-                Guid erid = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", chem,  new Guid());
+                Guid erid = (Guid)Common.XML_ValueFromAttribute("erid", chem,  new Guid());
                 if (erid.ToString().Length > 2)
                 {
                     ImpsUOM uom = null;
                     FODM_ProductForms form = FODM_ProductForms.FODM_ProductForm_Unknown;
-                    string matterial = (string)TorraNor.COM.Common.XML_ValueFromAttribute("materialClassification", chem, "");
+                    string matterial = (string)Common.XML_ValueFromAttribute("materialClassification", chem, "");
                     if(matterial.Equals("Liquid"))
                     {
                         form =  FODM_ProductForms.FODM_ProductForm_Liquid;
@@ -647,13 +648,13 @@ namespace TorraNor.FODDs.eicSub2404
                     }
                     if(uom != null)
                     {
-                        IfoProduct ifoChem = loader.AddProductEx(erid.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", chem, ""), "",
+                        IfoProduct ifoChem = loader.AddProductEx(erid.ToString(), (string)Common.XML_ValueFromAttribute("name", chem, ""), "",
                                                             uom, FODM_ProductTypes.FODM_ProductType_Chemical,
                                                             form, null);
                         ifoChem.GUID = ifoChem.Key;
                         typeName = "";
                         if (types.TryGetValue(
-                            (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("chemicalTypeRef", chem, new Guid()), out typeName))
+                            (Guid)Common.XML_ValueFromAttribute("chemicalTypeRef", chem, new Guid()), out typeName))
                         {
                             ifoChem.SubType = typeName;
                         }
@@ -671,15 +672,15 @@ namespace TorraNor.FODDs.eicSub2404
                     // Brands are keyed by the erid string as written, so brandRef must match it
                     // character for character. A duplicate brand erid throws.
                     theBrands.Add(
-                        (string) TorraNor.COM.Common.XML_ValueFromAttribute("erid", brand, ""),
-                        (string) TorraNor.COM.Common.XML_ValueFromAttribute("name", brand, ""));
+                        (string) Common.XML_ValueFromAttribute("erid", brand, ""),
+                        (string) Common.XML_ValueFromAttribute("name", brand, ""));
             }
             XmlNodeList crops = xmlDoc.GetElementsByTagName("Crop");
             foreach (XmlNode crop in crops)
             {
                 // Crops with an id of zero, or without an id, are skipped entirely, along with
                 // their varieties.
-                int id = (int)TorraNor.COM.Common.XML_ValueFromAttribute("id", crop, 0);
+                int id = (int)Common.XML_ValueFromAttribute("id", crop, 0);
                 if (id > 0)
                 {
                     TorraNor.COM.UOM.ImpsUOM uom = _UOMFactory.GetCommodityUOM(MPS_UOM_Units.MPS_UOM_Kilograms,
@@ -687,12 +688,12 @@ namespace TorraNor.FODDs.eicSub2404
                     // The "P:" and "C:" prefixes keep the commodity product and the crop on
                     // separate keys even though both come from the same id. For id 7, the keys are
                     // "P:7" and "C:7".
-                    IfoProduct grainProduct = loader.AddProductEx("P:" + id.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", crop, ""), "", uom,
+                    IfoProduct grainProduct = loader.AddProductEx("P:" + id.ToString(), (string)Common.XML_ValueFromAttribute("name", crop, ""), "", uom,
                         FODM_ProductTypes.FODM_ProductType_Commodity, FODM_ProductForms.FODM_ProductForm_Dry, null);
 
-                    IfoCrop ifoCrop = loader.AddCrop("C:" + id.ToString(), (string)TorraNor.COM.Common.XML_ValueFromAttribute("name", crop, ""), "");
+                    IfoCrop ifoCrop = loader.AddCrop("C:" + id.ToString(), (string)Common.XML_ValueFromAttribute("name", crop, ""), "");
                     // legacyId is stored as text. It defaults to "0" when absent.
-                    ifoCrop.Properties.Create("DeereLegacyID", "Deere Legacy ID", (string)TorraNor.COM.Common.XML_ValueFromAttribute("legacyId", crop, "0"));
+                    ifoCrop.Properties.Create("DeereLegacyID", "Deere Legacy ID", (string)Common.XML_ValueFromAttribute("legacyId", crop, "0"));
                     loader.AddCommodityToCrop(ifoCrop.Key, grainProduct.Key);
                     XmlNodeList varieties = crop.ChildNodes;
                     Debug.WriteLine("Varieties: " + varieties.Count.ToString());
@@ -702,14 +703,14 @@ namespace TorraNor.FODDs.eicSub2404
                     {
                         if (variety.Name.Equals("CropVariety"))
                         {
-                            Guid varEring = (Guid)TorraNor.COM.Common.XML_ValueFromAttribute("erid", variety, new Guid());
+                            Guid varEring = (Guid)Common.XML_ValueFromAttribute("erid", variety, new Guid());
                             string varName = "";
                             // On a brand hit the name gets a trailing space before the variety
                             // name, so brand "Acme" with variety "X1" gives "Acme X1". On a miss
                             // varName is null, and appending the variety name gives just "X1".
-                            if(theBrands.TryGetValue((string) TorraNor.COM.Common.XML_ValueFromAttribute("brandRef", variety, ""), out varName))
+                            if(theBrands.TryGetValue((string) Common.XML_ValueFromAttribute("brandRef", variety, ""), out varName))
                                     varName +=  " ";
-                            varName += (string) TorraNor.COM.Common.XML_ValueFromAttribute("name", variety, "");
+                            varName += (string) Common.XML_ValueFromAttribute("name", variety, "");
                                   
                             IfoProduct seedVariety = loader.AddProductEx(varEring.ToString(), varName, "", _UOMFactory.GetUOM2(MPS_UOM_Units.MPS_UOM_Units), FODM_ProductTypes.FODM_ProductType_Seed,
                                 FODM_ProductForms.FODM_ProductForms_VariableRateTable, null);
@@ -741,8 +742,8 @@ namespace TorraNor.FODDs.eicSub2404
             {
                 if (node != null)
                 {
-                    string uom = (string)TorraNor.COM.Common.XML_ValueFromAttribute("sourceUOM", node, "");
-                    double value = (double)TorraNor.COM.Common.XML_ValueFromAttribute("value", node, (double)0.0);
+                    string uom = (string)Common.XML_ValueFromAttribute("sourceUOM", node, "");
+                    double value = (double)Common.XML_ValueFromAttribute("value", node, (double)0.0);
                     uomValue.LoadValue(value, _UOMFactory.DeereUOMToTorraNor(uom), default(MPS_UOM_Units));
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using TorraNor.FODDs.RCDExportData;
 
 namespace TorraNor.FODDs.eicSub2404
 {
@@ -13,7 +12,6 @@ namespace TorraNor.FODDs.eicSub2404
     using TorraNor.COM.UOM;
 
     using TorraNor.FODDs.RCDPublisherInterfaces;
-    using TorraNor.FODDs.RCDExportData;
 
     [Guid("2BC14C8F-5221-4c24-908D-03E51D10CAD8")]
     [ProgId("eicSub2404.eicWriter")]

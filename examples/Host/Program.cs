@@ -1,0 +1,57 @@
+using System;
+using TorraNor.COM.FODM;
+using TorraNor.FODDs.eicSub2404;
+
+namespace Host
+{
+    /// <summary>
+    /// The start: a short console program that does the host program's part for each job, the way
+    /// the host creates and calls the plug-in's components. See README.md for the commands.
+    /// </summary>
+    public static partial class Program
+    {
+        public static int Main(string[] args)
+        {
+            string command = args.Length > 0 ? args[0] : "";
+            switch (command)
+            {
+                case "catalog":
+                    return Catalog(args.Length > 1 ? args[1] : null);
+                default:
+                    Console.Error.WriteLine("usage: Host.exe catalog [unknownKey]");
+                    return 2;
+            }
+        }
+
+        /// <summary>Lists the components and creates each by key and by index.</summary>
+        public static int Catalog(string extraKey)
+        {
+            eicDescriptions descriptions = (eicDescriptions)Common.CreateObject("eicSub2404.eicDescriptions");
+            IfoFODDDescriptions2 catalog = descriptions;
+            Console.WriteLine("{0} components", descriptions.Count);
+            int index = 0;
+            foreach (eicDescription d in descriptions)
+            {
+                Console.WriteLine("[{0}] {1}: {2} | {3} | context '{4}' | {5} | filter {6}", index, d.Key, d.Name, d.Description,
+                    d.Context, (bool)d.IsPublisher ? "publisher" : "FODD", d.DataFilter);
+                Created("by key", (bool)d.IsPublisher ? (object)descriptions.InstantiatePublisher(d.Key) : descriptions.InstantiateFODD(d.Key));
+                Created("by index", (bool)d.IsPublisher ? (object)descriptions.InstantiatePublisher(index) : descriptions.InstantiateFODD(index));
+                index++;
+            }
+            if (extraKey != null && descriptions.InstantiateFODD(extraKey) == null)
+                Console.WriteLine("{0}: nothing found", extraKey);
+            return 0;
+        }
+
+        static void Created(string how, object created)
+        {
+            IfoFODD fodd = created as IfoFODD;
+            IfoPublisher publisher = created as IfoPublisher;
+            if (created == null)
+                Console.WriteLine("  {0}: nothing created", how);
+            else
+                Console.WriteLine("  {0}: {1} Name '{2}' Context '{3}'", how, created.GetType().Name,
+                    fodd != null ? fodd.Name : publisher.Name, fodd != null ? fodd.Context : publisher.Context);
+        }
+    }
+}
