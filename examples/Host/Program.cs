@@ -17,10 +17,34 @@ namespace Host
             {
                 case "catalog":
                     return Catalog(args.Length > 1 ? args[1] : null);
-                default:
-                    Console.Error.WriteLine("usage: Host.exe catalog [unknownKey]");
-                    return 2;
+                case "read":
+                    if (args.Length == 3)
+                        return Read(args[1], args[2]);
+                    break;
+                case "guidance":
+                    if (args.Length == 3)
+                        return Guidance(args[1], args[2]);
+                    break;
+                case "settings":
+                    if (args.Length == 2)
+                        return Settings(args[1]);
+                    break;
+                case "fixup":
+                    if (args.Length == 2)
+                        return Fixup(args[1]);
+                    break;
+                case "publish":
+                    if (args.Length == 3 || args.Length == 4)
+                        return Publish(args[1], args[2], args.Length == 4 ? args[3] : null);
+                    break;
+                case "rx":
+                    if (args.Length == 2)
+                        return Rx(args[1]);
+                    break;
             }
+            Console.Error.WriteLine("usage: Host.exe catalog [key] | read <key> <card> | guidance <fromFieldFolder> <toFieldFolder>");
+            Console.Error.WriteLine("       | settings <Grain|Cotton> | fixup <card> | publish <fromCard> <toCard> [grid.csv] | rx <card>");
+            return 2;
         }
 
         /// <summary>Lists the components and creates each by key and by index.</summary>
