@@ -128,7 +128,7 @@ namespace JohnDeere.EquipmentInterface.Components
 namespace JohnDeere.EquipmentInterface.RCD
 {
     // The "GreenStar 2" card provider: reads and writes <CardPath>/RCD (see stubs/README.md).
-    public class RcdProvider : Provider
+    public partial class RcdProvider : Provider
     {
         public RcdProvider()
             : base("GreenStar 2", new Guid("0F8B7A34-5C2E-4D61-9A0B-2E6C1D7F4B10"), OperationType.Harvest | OperationType.ExportOperation)
@@ -145,12 +145,6 @@ namespace JohnDeere.EquipmentInterface.RCD
 
         // Reads the .fdl log and its .fdd points into an RcdImportModelRoot.
         public override EicDataModelRoot Import(TargetStream stream, NameValueCollection parameters)
-        {
-            throw new NotImplementedException();
-        }
-
-        // Writes an RcdExportModelRoot: setup.fds and the field catalogs.
-        public override void Export(EicDataModelRoot root, bool overwrite)
         {
             throw new NotImplementedException();
         }
