@@ -985,7 +985,7 @@ namespace TorraNor.FODDs.eicSub2404
                                         {
                                             string deereUnit =
                                                 _UOMFactory.TorraNorToDeereUOM(
-                                                    _UOMFactory.GetUOM(cUOM.InventoryUnit, cUOM.MarketUnit).Unit)
+                                                    _UOMFactory.GetUOM(cUOM.MarketUnit, cUOM.InventoryUnit).Unit)
                                                     .ToString();
                                             cropWeightUnit =
                                                 UnitSystemManager.Instance.UnitOfMeasures[deereUnit];

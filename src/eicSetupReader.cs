@@ -532,8 +532,8 @@ namespace TorraNor.FODDs.eicSub2404
             }
 
             theMachineTypes.Clear();
-            // Implements look up implementTypeRef in the same MachineType table that machines use.
-            machineTypes = xmlDoc.GetElementsByTagName("MachineType");
+            // Implements look up implementTypeRef in the table of ImplementType elements.
+            machineTypes = xmlDoc.GetElementsByTagName("ImplementType");
             foreach (XmlNode machineType in machineTypes)
             {
                 theMachineTypes.Add(

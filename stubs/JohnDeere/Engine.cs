@@ -3,9 +3,11 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using JohnDeere.EquipmentInterface.Components;
 using JohnDeere.EquipmentInterface.Domain;
 using JohnDeere.EquipmentInterface.RCD;
+using JohnDeere.EquipmentInterface.RCD.ImportData;
 
 namespace JohnDeere.EquipmentInterface
 {
@@ -42,17 +44,19 @@ namespace JohnDeere.EquipmentInterface
             return result;
         }
 
-        // The provider's own collection: callers set values in it and hand it back.
+        // A fresh collection holding the provider's own setting (CardPath); each caller adds its settings to it
+        // and hands it back, so two callers never share one collection.
         public NameValueCollection GetProviderProperties(string providerName)
         {
-            return Find(providerName).Properties;
+            NameValueCollection result = new NameValueCollection();
+            result.Set("CardPath", Find(providerName).Properties.Get("CardPath"));
+            return result;
         }
 
+        // The provider keeps a copy: CardPath and the import settings pass through (the filters are not applied).
         public void SetProviderProperties(string providerName, NameValueCollection properties)
         {
-            Provider p = Find(providerName);
-            if (!ReferenceEquals(p.Properties, properties))
-                foreach (string key in properties.Keys) p.Properties.Set(key, properties.Get(key));
+            Find(providerName).Properties = new NameValueCollection(properties);
         }
 
         public TargetStreams GetAvailableStreams(string providerName)
@@ -117,7 +121,7 @@ namespace JohnDeere.EquipmentInterface.Components
         public string Name { get; private set; }
         public Guid Id { get; private set; }
         public OperationType Operations { get; private set; }
-        public NameValueCollection Properties { get; private set; }
+        public NameValueCollection Properties { get; internal set; }
 
         public abstract TargetStreams GetStreams();
         public abstract EicDataModelRoot Import(TargetStream stream, NameValueCollection parameters);
@@ -137,16 +141,29 @@ namespace JohnDeere.EquipmentInterface.RCD
 
         public string CardPath { get { return Properties.Get("CardPath") ?? ""; } }
 
-        // One stream per <CardPath>/RCD/*.fdl log.
+        // One stream per <CardPath>/RCD/*.fdl log that loads as XML, in name order.
         public override TargetStreams GetStreams()
         {
-            throw new NotImplementedException();
+            TargetStreams streams = new TargetStreams();
+            string rcd = Path.Combine(CardPath, "RCD");
+            if (!Directory.Exists(rcd)) return streams;
+            string[] files = Directory.GetFiles(rcd, "*.fdl");
+            Array.Sort(files, StringComparer.OrdinalIgnoreCase);
+            foreach (string fdl in files)
+            {
+                string displayName = LogReader.DisplayName(fdl);
+                if (displayName == null) continue;
+                string fdd = Path.ChangeExtension(fdl, ".fdd");
+                long size = new FileInfo(fdl).Length + (File.Exists(fdd) ? new FileInfo(fdd).Length : 0);
+                streams.Add(new TargetStream(this, fdl, displayName, File.GetLastWriteTime(fdl), size));
+            }
+            return streams;
         }
 
-        // Reads the .fdl log and its .fdd points into an RcdImportModelRoot.
+        // Reads the .fdl log and its .fdd points into an RcdImportModelRoot; the parameters are not applied.
         public override EicDataModelRoot Import(TargetStream stream, NameValueCollection parameters)
         {
-            throw new NotImplementedException();
+            return LogReader.Read(stream.Name);
         }
     }
 }

@@ -3,6 +3,8 @@
 // layers (ExportOnly.SpatialCatalog), their data values and extents (MBR).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Xml.XPath;
 using JohnDeere.EquipmentInterface.RCD.Common;
 using JohnDeere.EquipmentInterface.RCD.ExportData;
@@ -10,6 +12,7 @@ using JohnDeere.GISGeneral.Interfaces;
 using JohnDeere.RepresentationSystem;
 using JohnDeere.SpatialCatalog.Interfaces;
 using JohnDeere.SpatialII.DefaultImplementation;
+using JohnDeere.UnitSystem;
 using JohnDeere.Utilities;
 
 namespace JohnDeere.EquipmentInterface.SpatialCatalog
@@ -81,10 +84,34 @@ namespace JohnDeere.EquipmentInterface.SpatialCatalog
         public ISpatialValueInt32 SignalType { get; set; }
         public Dictionary<int, BoundaryAttributes> NameIdPairs { get; } = new Dictionary<int, BoundaryAttributes>();
 
-        // Reads the boundary shapes from the given file into BoundaryLayer.
+        // Reads the boundary file (as the provider writes it) into BoundaryLayer: a line "shape <type> <nameId>
+        // <parentId>" starts a shape, "part" starts a part of it, and each "x y" line adds a point (invariant culture).
         public void Fill(string path)
         {
-            throw new NotImplementedException();
+            UnitOfMeasure deg = UnitSystemManager.Instance.UnitOfMeasures["arcdeg"];
+            DefPolygonShapeLayer layer = new DefPolygonShapeLayer(deg, deg);
+            BoundaryLayer = layer;
+            BoundaryType = layer.AddSpatialValueInt32();
+            BoundaryNameId = layer.AddSpatialValueInt32();
+            ParentBoundaryId = layer.AddSpatialICValueInt32();
+            IShape shape = null;
+            IPart part = null;
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] t = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (t.Length == 0) continue;
+                if (t[0] == "shape")
+                {
+                    shape = layer.NewShape();
+                    BoundaryType.Value = int.Parse(t[1], CultureInfo.InvariantCulture);
+                    BoundaryNameId.Value = int.Parse(t[2], CultureInfo.InvariantCulture);
+                    ParentBoundaryId.Value = int.Parse(t[3], CultureInfo.InvariantCulture);
+                }
+                else if (t[0] == "part")
+                    part = shape.NewPart();
+                else
+                    part.NewPoint().SetXY(double.Parse(t[0], CultureInfo.InvariantCulture), double.Parse(t[1], CultureInfo.InvariantCulture));
+            }
         }
     }
 

@@ -89,21 +89,21 @@ namespace TorraNor.COM.FODM
         internal foRegionLoader(foRegion region) { _region = region; }
         public IfoRegion Region { get { return _region; } }
 
-        // Adds uses of every component, container and sensor of the machine, keyed by machine key + part key,
-        // in the order they were added to the machine. Null when the machine is already used here.
+        // Adds uses of every component, container and sensor of the machine, keyed by machine key + part path (a
+        // sensor: + sensor key), in the order they were added to the machine. Null when the machine is already used here.
         public IfoMachineUse AddMachineUse(IfoMachine machine, object implement, string notes, bool isPrimary)
         {
             foMachine m = (foMachine)machine;
             if (_region._machineUses.Add(m.Key, new foMachineUse(m)) == null) return null;
-            foreach (foComponent c in m.Components) _region._componentUses.Add(m.Key + c.Key, new foComponentUse(m.Key + c.Key, c));
-            foreach (foContainer c in m.Containers) _region._containerUses.Add(m.Key + c.Key, new foContainerUse(c));
+            foreach (foComponent c in m.Components) _region._componentUses.Add(m.Key + c.Path, new foComponentUse(m.Key + c.Path, c));
+            foreach (foContainer c in m.Containers) _region._containerUses.Add(m.Key + c.Path, new foContainerUse(c));
             foreach (foSensor s in m.Sensors)
             {
                 ImpsUOMValue v = new mpsUOMValue(s.Value.Unit, s.Value.Value);
-                foSensorUse use = new foSensorUse(s, _region._componentUses[m.Key + s.Component.Key], v);
+                foSensorUse use = new foSensorUse(s, _region._componentUses[m.Key + s.Component.Path], v);
                 _region._sensorUses.Add(m.Key + s.Key, use);
                 foContainer c = s.Container as foContainer;
-                foContainerUse cu = c == null ? null : (foContainerUse)_region._containerUses[m.Key + c.Key];
+                foContainerUse cu = c == null ? null : (foContainerUse)_region._containerUses[m.Key + c.Path];
                 if (cu != null) cu._sensorUses.Add(m.Key + s.Key, use);
             }
             return _region._machineUses[m.Key];

@@ -87,14 +87,14 @@ namespace TorraNor.COM.FODM
         public IfoComponent AddComponent(IfoComponentParent parent, string key, string name, string description, ImpsUOM offsetUOM,
             double lateralOffset, double width, double inlineOffset, double verticalOffset, FODM_SourceModes widthMode, FODM_SourceModes offsetMode)
         {
-            foMachine m = foMachine.Of(parent);
-            return m._components.Add(key, new foComponent(m, key, name, new foOffset(offsetUOM, lateralOffset, width, inlineOffset, verticalOffset)));
+            foComponent c = new foComponent(foMachine.Of(parent), parent, key, name, new foOffset(offsetUOM, lateralOffset, width, inlineOffset, verticalOffset));
+            return c.Machine._components.Add(c.Path, c);
         }
 
         public IfoContainer AddContainer(IfoContainerParent parent, string key, string name, string description, ImpsUOMValue capacity)
         {
-            foMachine m = foMachine.Of(parent);
-            return m._containers.Add(key, new foContainer(m, key, name, capacity));
+            foContainer c = new foContainer(foMachine.Of(parent), parent, key, name, capacity);
+            return c.Machine._containers.Add(c.Path, c);
         }
 
         public IfoSensor AddSensor(IfoComponent component, string key, string name, string description, string id, ImpsUOMValue value,
@@ -246,7 +246,10 @@ namespace TorraNor.COM.FODM
         }
     }
 
-    // A machine keeps its components, containers and sensors in the order added; keys are unique per machine.
+    // A machine keeps its components, containers and sensors in the order added. Components and containers form a
+    // tree (a parent is the machine, a component or a container) and a key is unique among one parent's children;
+    // their Path (parent's path + "|" + key, just the key under the machine) is unique per machine. Sensor keys are
+    // unique per machine.
     [ComVisible(true)]
     public class foMachine : IfoMachine
     {
@@ -269,6 +272,12 @@ namespace TorraNor.COM.FODM
         public IEnumerable<foContainer> Containers { get { return _containers; } }
         public IEnumerable<foSensor> Sensors { get { return _sensors; } }
 
+        internal static string PathOf(object parent, string key)
+        {
+            string parentPath = parent is foComponent ? ((foComponent)parent).Path : parent is foContainer ? ((foContainer)parent).Path : null;
+            return parentPath == null ? key : parentPath + "|" + key;
+        }
+
         internal static foMachine Of(object parent)
         {
             if (parent is foMachine) return (foMachine)parent;
@@ -281,8 +290,13 @@ namespace TorraNor.COM.FODM
     [ComVisible(true)]
     public class foComponent : IfoComponent
     {
-        internal foComponent(foMachine machine, string key, string name, IfoOffset offset) { Machine = machine; Key = key; Name = name; Offset = offset; }
+        internal foComponent(foMachine machine, object parent, string key, string name, IfoOffset offset)
+        {
+            Machine = machine; Parent = parent; Key = key; Path = foMachine.PathOf(parent, key); Name = name; Offset = offset;
+        }
         public foMachine Machine { get; private set; }
+        public object Parent { get; private set; }
+        public string Path { get; private set; }
         public string Key { get; private set; }
         public string Name { get; private set; }
         public IfoOffset Offset { get; private set; }
@@ -291,11 +305,13 @@ namespace TorraNor.COM.FODM
     [ComVisible(true)]
     public class foContainer : IfoContainer
     {
-        internal foContainer(foMachine machine, string key, string name, ImpsUOMValue capacity)
+        internal foContainer(foMachine machine, object parent, string key, string name, ImpsUOMValue capacity)
         {
-            Machine = machine; Key = key; Name = name; Capacity = capacity ?? new mpsUOMValue(0, 0);
+            Machine = machine; Parent = parent; Key = key; Path = foMachine.PathOf(parent, key); Name = name; Capacity = capacity ?? new mpsUOMValue(0, 0);
         }
         public foMachine Machine { get; private set; }
+        public object Parent { get; private set; }
+        public string Path { get; private set; }
         public string Key { get; private set; }
         public string Name { get; private set; }
         public object XREF { get; set; }

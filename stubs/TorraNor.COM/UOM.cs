@@ -87,7 +87,7 @@ namespace TorraNor.COM.UOM
 
         static Units()
         {
-            Def(0x101, 1, "count", "seeds", "kernel", "unit");
+            Def(0x101, 1, "seeds", "count", "kernel", "unit");
             Def(0x201, 1, "m"); Def(0x202, 0.3048, "ft"); Def(0x203, 0.0254, "in"); Def(0x204, 0.01, "cm");
             Def(0x205, 1000, "km"); Def(0x206, 0.001, "mm"); Def(0x207, 1609.344, "mi");
             Def(0x301, 4046.8564224, "ac"); Def(0x302, 10000, "ha"); Def(0x303, 1, "m2"); Def(0x304, 0.09290304, "ft2");

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.Win32;
+using NetTopologySuite.Features;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO.Esri;
+using TorraNor.COM.FODM;
+using TorraNor.COM.UOM;
+using TorraNor.FODDs.eicSub2404;
+using Xunit;
+
+namespace eicSub2404.Tests
+{
+    /// <summary>
+    /// Jobs "publish" and "prescriptions": eicWriter publishing to a card, eicSetupReader reading it back, eicRxReader(s)
+    /// converting its prescription layers to shapefiles. Each test starts from the publisher's default settings and
+    /// puts the user's saved settings back afterwards.
+    /// </summary>
+    public class PublishTests : IDisposable
+    {
+        const string SettingsKey = @"Software\VB And VBA Program Settings\FODM\TorraNorGS2\RxExport";
+        readonly Dictionary<string, object> _savedSettings;
+
+        public PublishTests()
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingsKey))
+                _savedSettings = key == null ? null : key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
+            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
+        }
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
+            if (_savedSettings != null)
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+                    foreach (KeyValuePair<string, object> value in _savedSettings) key.SetValue(value.Key, value.Value);
+        }
+
+        static IfoSummary3 ReadSetup(string card)
+        {
+            return new eicSetupReader().ReadSetupFile(card + "\\RCD\\setup.fds");
+        }
+
+        static IfoPublisher Publisher(string card)
+        {
+            IfoPublisher publisher = ((eicDescriptions)Common.CreateObject("eicSub2404.eicDescriptions")).InstantiatePublisher("GS2Publisher");
+            publisher.OutputPath = card;
+            publisher.CallBack = new foCallBack();
+            return publisher;
+        }
+
+        static string Publish(IfoSummary3 summary, string card, string preserveGuidance = "True")
+        {
+            IfoPublisher publisher = Publisher(card);
+            publisher.Properties["PreserveGuidance"].Value = preserveGuidance;
+            Assert.True(publisher.Publish(summary, FODM_PublishMasks.fpmRx, 0));
+            return publisher.ResultXML;
+        }
+
+        static string NewCard()
+        {
+            return Path.Combine(Path.GetTempPath(), "eicSub2404-" + Guid.NewGuid().ToString("N"));
+        }
+
+        static string[] List<T>(IEnumerable<T> items, Func<T, object> text)
+        {
+            return items.Select(i => Convert.ToString(text(i))).ToArray();
+        }
+
+        [Fact]
+        public void SetupPublishedToACardReadsBackTheSame()
+        {
+            IfoSummary3 a = ReadSetup(TestSupport.CopyCard("card1"));
+            string card = NewCard();
+            string result = Publish(a, card);
+            Assert.Contains("2 fields were written to the card", result);
+            Assert.Contains("3 varieties were written to the card", result);
+            IfoSummary3 b = ReadSetup(card);
+
+            Func<IfoDomain, object> domain = d => d.Key + " " + d.Name + " " + d.DomainType + " " + d.ReportedArea.Value + " " + d.BoundaryWKT;
+            Assert.Equal(List(a.Domains, domain), List(b.Domains, domain));
+            Assert.Contains("POLYGON((-93.5 42.1,", b.Domains["e1000000-0000-0000-0000-000000000001"].BoundaryWKT);
+            Assert.Equal(List(a.Crops, c => c.Name), List(b.Crops, c => c.Name));
+            // Varieties keep their erids; they go under the "All Varieties" brand, whose name the reader puts first.
+            Func<IfoProduct, object> product = p => p.Key + " " + p.ProductType + " " + p.ProductForm + " " + (p.ProductType == FODM_ProductTypes.FODM_PROD_SEED ? "" : p.Name);
+            IEnumerable<IfoProduct> productsA = a.Products.Where(p => p.ProductType != FODM_ProductTypes.FODM_ProductType_Commodity);
+            Assert.Equal(List(productsA, product), List(b.Products.Where(p => p.ProductType != FODM_ProductTypes.FODM_ProductType_Commodity), product));
+            Assert.Contains("All Varieties Acme X100", List(b.Products, p => p.Name));
+            Assert.Equal(List(a.Operators, o => o.Key + " " + o.Name), List(b.Operators, o => o.Key + " " + o.Name));
+            Func<IfoMachine, object> machine = m => m.Key + " " + m.Name + " " + m.IsPowered + " " + m.SubType;
+            Assert.Equal(List(a.Machines, machine), List(b.Machines, machine));
+            Assert.Equal(List(a.Tasks, t => t.Key + " " + t.Name), List(b.Tasks, t => t.Key + " " + t.Name));
+        }
+
+        [Fact]
+        public void PublishedGridConvertsToAShapefileWithItsRates()
+        {
+            string card = NewCard();
+            Assert.Equal(0, Host.Program.Publish(TestSupport.CopyCard("card1"), card, Path.Combine(TestSupport.DataFolder, "grid1.csv")));
+            eicSetupReader reader = new eicSetupReader();
+            reader.ReadSetupFile(card + "\\RCD\\setup.fds");
+            Assert.Equal(1, reader.RxReaders.ConvertToShapefiles());
+            eicRxReader layer = null;
+            foreach (eicRxReader one in reader.RxReaders) layer = one;
+            Assert.True(layer.ConvertToShapefile(card + "\\Shapes", "one"));
+
+            foreach (string shapefile in new[] { layer.FullPath + ".shp", card + "/Shapes/one.shp" })
+            {
+                Feature[] cells = Shapefile.ReadAllFeatures(shapefile.Replace('\\', '/'));
+                // The CSV's in-field cells row by row; 100.5 is within 1% of 100 and shares its rate table slot.
+                Assert.Equal(new[] { 100.0, 120, 140, 100 }, cells.Select(c => (double)c.Attributes["Value"]));
+                Envelope extent = new Envelope();
+                foreach (Feature cell in cells) extent.ExpandToInclude(cell.Geometry.EnvelopeInternal);
+                Assert.Equal(new[] { -93.5, 42.1, -93.49, 42.11 }, new[] { extent.MinX, extent.MinY, extent.MaxX, extent.MaxY }.Select(v => Math.Round(v, 9)));
+                Assert.True(cells[0].Geometry.Centroid.X < -93.4966 && cells[0].Geometry.Centroid.Y > 42.105);
+            }
+        }
+
+        [Fact]
+        public void WhatCannotBePublishedIsSkippedWithAWarning()
+        {
+            foSummaryLoader loader = new foSummaryLoader();
+            // A farm listed before its client, and a field of that farm.
+            loader.AddDomainEx("F1", "Early Farm", FODM_DomainTypes.FODM_DOMAIN_FARM, "C1", "", "");
+            loader.AddDomainEx("X1", "Early Field", FODM_DomainTypes.FODM_DOMAIN_FIELD, "F1", "", "");
+            loader.AddDomainEx("C1", "Client", FODM_DomainTypes.FODM_DOMAIN_CLIENT, "", "", "");
+            loader.AddDomainEx("F2", "Farm", FODM_DomainTypes.FODM_DOMAIN_FARM, "C1", "", "");
+            loader.AddDomainEx("X2", "Field", FODM_DomainTypes.FODM_DOMAIN_FIELD, "F2", "", "");
+            // Neither "Maize Blend" nor "Mystery" is a crop name gsCrops knows; Maize Blend's commodity is.
+            mpsUOMFactory units = new mpsUOMFactory();
+            loader.AddProductEx("P1", "Corn", "", units.GetCommodityUOM(MPS_UOM_Units.MPS_UOM_Kilograms, MPS_UOM_Units.MPS_UOM_Bushels, 25.4, 15, true, false),
+                FODM_ProductTypes.FODM_ProductType_Commodity, FODM_ProductForms.FODM_ProductForm_Dry, null);
+            loader.AddCrop("C:1", "Maize Blend", "");
+            loader.AddCommodityToCrop("C:1", "P1");
+            loader.AddCrop("C:2", "Mystery", "");
+            // Mixes of water and a herbicide, one exported and one not (its form is not valid).
+            ImpsUOM gal = units.GetUOM2(MPS_UOM_Units.MPS_UOM_gal);
+            IfoProduct water = loader.AddProductEx("W", "Water", "", gal, FODM_ProductTypes.FODM_PROD_CARRIER, FODM_ProductForms.FODM_PROD_FORM_LIQUID, null);
+            IfoProduct herbicide = loader.AddProductEx("H", "Glyphos", "", gal, FODM_ProductTypes.FODM_PROD_HERBICIDE, FODM_ProductForms.FODM_PROD_FORM_LIQUID, null);
+            IfoProduct powder = loader.AddProductEx("O", "Odd Powder", "", gal, FODM_ProductTypes.FODM_PROD_HERBICIDE, FODM_ProductForms.FODM_PROD_FORM_INVALID, null);
+            powder.GUID = Guid.NewGuid().ToString();
+            foreach (IfoProduct part in new[] { herbicide, powder })
+            {
+                IfoProduct mix = loader.AddProductEx("M" + part.Key, part.Name + " Mix", "", gal, FODM_ProductTypes.FODM_PROD_MIX,
+                    FODM_ProductForms.FODM_PROD_FORM_LIQUID, units.GetUOMValue3(MPS_UOM_Units.MPS_UOM_gal, 20));
+                mix.MixElements.Carrier = mix.MixElements.Create(water, units.GetUOMValue3(MPS_UOM_Units.MPS_UOM_gal, 18));
+                mix.MixElements.Create(part, units.GetUOMValue3(MPS_UOM_Units.MPS_UOM_gal, 2));
+            }
+            string card = NewCard();
+            string result = Publish(loader.Summary, card);
+
+            Assert.Contains("Farm without client", result);
+            Assert.Contains("Field without farm", result);
+            Assert.Contains("Crop Mystery skipped.", result);
+            Assert.Contains("Product mix element was not included as a product in the export", result);
+            IfoSummary3 b = ReadSetup(card);
+            Assert.Equal(new[] { "Client", "Farm", "Field" }, List(b.Domains, d => d.Name));
+            Assert.Equal(new[] { "Maize Blend" }, List(b.Crops, c => c.Name));
+            Assert.Equal("6", b.Crops[1].Properties["DeereLegacyID"].Value);
+            XNamespace ns = "urn:schemas-johndeere-com:RCD:Setup";
+            XElement goodMix = XDocument.Load(card + "/RCD/setup.fds").Descendants(ns + "ProductMix").Single();
+            Assert.Equal("Glyphos Mix", (string)goodMix.Attribute("name"));
+            Assert.Equal(herbicide.GUID, (string)goodMix.Element(ns + "ProductMixComponent").Attribute("productRef"));
+        }
+
+        static string[] Lines(string card, string field)
+        {
+            return XDocument.Load(card + "/RCD/" + field + "/ImportExport.SpatialCatalog").Root.Descendants()
+                .Where(e => e.Name.LocalName.EndsWith("Line") || e.Name.LocalName == "CircleTrack").Select(e => (string)e.Attribute("name")).ToArray();
+        }
+
+        [Fact]
+        public void PublishKeepsTheCardsGuidanceLinesWhenAskedTo()
+        {
+            string card = TestSupport.CopyCard("card1");
+            IfoSummary3 summary = ReadSetup(card);
+            Publish(summary, card);
+            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot" }, Lines(card, "e1000000-0000-0000-0000-000000000001"));
+            Assert.Equal(new[] { "Old AB" }, Lines(card, "e1000000-0000-0000-0000-000000000002"));
+            Assert.True(File.Exists(card + "/RCD/e1000000-0000-0000-0000-000000000001/Curve1.fdShape"));
+            Assert.NotEqual("", ReadSetup(card).Domains["e1000000-0000-0000-0000-000000000001"].BoundaryWKT);
+
+            Publish(summary, card, "False");
+            Assert.Empty(Lines(card, "e1000000-0000-0000-0000-000000000001"));
+        }
+
+        [Fact]
+        public void UnknownFirmwareMakesPublishThrowAndIsKeptInTheSettings()
+        {
+            string card = TestSupport.CopyCard("card1");
+            IfoPublisher publisher = Publisher(NewCard());
+            publisher.Properties["Firmware"].Value = "GS2 4.0";
+            Assert.Throws<Exception>(() => publisher.Publish(ReadSetup(card), FODM_PublishMasks.fpmRx, 0));
+            Assert.Equal("GS2 4.0", Publisher(card).Properties["Firmware"].Value);
+        }
+    }
+}
