@@ -82,6 +82,7 @@ namespace TorraNor.FODDs.eicSub2404
                 // With no resolver, DTDs and external entities in the catalog are not fetched.
                 catalogDocument.XmlResolver = null;
                 catalogDocument.Load(reader);
+                reader.Close();
                 XmlNodeList prescriptions = catalogDocument.GetElementsByTagName("PrescriptionLayer");
 
                 foreach (XmlNode prescription in prescriptions)

@@ -120,6 +120,28 @@ namespace eicSub2404.Tests
         }
 
         [Fact]
+        public void PolygonPrescriptionIsPublishedAsAGridOfTheGridSize()
+        {
+            IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
+            foRxPoly zones = new foRxPoly("Zones", "N zones", "e1000000-0000-0000-0000-000000000001");
+            zones.CreateValue("N", "UAN 28", FODM_RxTypes.FODM_RX_PRODUCT, "fb000000-0000-0000-0000-000000000001", MPS_UOM_Units.MPS_UOM_gal, 0, 0);
+            zones.AddRecord("POLYGON((-93.5 42.1,-93.495 42.1,-93.495 42.11,-93.5 42.11,-93.5 42.1))", 50);
+            zones.AddRecord("POLYGON((-93.495 42.1,-93.49 42.1,-93.49 42.105,-93.495 42.105,-93.495 42.1))", 80);
+            ((foRxs)summary.Rxs).Add(zones.Key, zones);
+            string card = NewCard();
+            Assert.Contains("Prescription exported successfully", Publish(summary, card));
+
+            eicSetupReader reader = new eicSetupReader();
+            reader.ReadSetupFile(card + "\\RCD\\setup.fds");
+            reader.RxReaders.ConvertToShapefiles();
+            Feature[] cells = Shapefile.ReadAllFeatures(card + "/RCD/e1000000-0000-0000-0000-000000000001/UAN 28.shp");
+            Assert.Equal(new[] { 50.0, 80 }, cells.Select(c => (double)c.Attributes["Value"]).Distinct().OrderBy(r => r));
+            Envelope cell = cells[0].Geometry.EnvelopeInternal;
+            // 30 m, the publisher's default grid size.
+            Assert.Equal(30, cell.Height * 6378137 * Math.PI / 180, 6);
+        }
+
+        [Fact]
         public void WhatCannotBePublishedIsSkippedWithAWarning()
         {
             foSummaryLoader loader = new foSummaryLoader();
@@ -166,25 +188,26 @@ namespace eicSub2404.Tests
             Assert.Equal(herbicide.GUID, (string)goodMix.Element(ns + "ProductMixComponent").Attribute("productRef"));
         }
 
-        static string[] Lines(string card, string field)
+        static string[] Items(string card, string field)
         {
-            return XDocument.Load(card + "/RCD/" + field + "/ImportExport.SpatialCatalog").Root.Descendants()
-                .Where(e => e.Name.LocalName.EndsWith("Line") || e.Name.LocalName == "CircleTrack").Select(e => (string)e.Attribute("name")).ToArray();
+            XNamespace ns = "urn:schemas-johndeere-com:RCD:SpatialCatalog:FieldImportExport";
+            return XDocument.Load(card + "/RCD/" + field + "/ImportExport.SpatialCatalog").Root.Element(ns + "SpatialItems").Elements()
+                .Select(e => (string)e.Attribute("name")).ToArray();
         }
 
         [Fact]
         public void PublishKeepsTheCardsGuidanceLinesWhenAskedTo()
         {
+            // A card with guidance lines on both fields gets the setup of a card like it.
             string card = TestSupport.CopyCard("card1");
-            IfoSummary3 summary = ReadSetup(card);
-            Publish(summary, card);
-            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot" }, Lines(card, "e1000000-0000-0000-0000-000000000001"));
-            Assert.Equal(new[] { "Old AB" }, Lines(card, "e1000000-0000-0000-0000-000000000002"));
+            IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
+            Assert.DoesNotContain("<Error>", Publish(summary, card));
+            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot", "Boundary" }, Items(card, "e1000000-0000-0000-0000-000000000001"));
+            Assert.Equal(new[] { "Old AB", "Boundary" }, Items(card, "e1000000-0000-0000-0000-000000000002"));
             Assert.True(File.Exists(card + "/RCD/e1000000-0000-0000-0000-000000000001/Curve1.fdShape"));
-            Assert.NotEqual("", ReadSetup(card).Domains["e1000000-0000-0000-0000-000000000001"].BoundaryWKT);
 
             Publish(summary, card, "False");
-            Assert.Empty(Lines(card, "e1000000-0000-0000-0000-000000000001"));
+            Assert.Equal(new[] { "Boundary" }, Items(card, "e1000000-0000-0000-0000-000000000001"));
         }
 
         [Fact]

@@ -73,13 +73,13 @@ namespace eicSub2404.Tests
             Assert.Equal("/GrainFlow /GrainMoisture", string.Join(" ", combine.Sensors.Select(x => x.Key)));
             Assert.NotNull(s.Machines["GS2Combine"]);
             Assert.Equal("Corn", s.Products["com6"].Name);
-            Assert.Equal("e1000000-0000-0000-0000-000000000002", s.Domains["e1000000-0000-0000-0000-000000000002"].Key);
-            Assert.Equal("P1197|grain2.fdl|1,000", loader.DeviceProperties["Load"].Value + "|" + loader.DeviceProperties["Filename"].Value + "|" + loader.DeviceProperties["GrainCalibration"].Value);
+            Assert.Equal("P1197|grain2.fdl|" + 1000.ToString("N0"), loader.DeviceProperties["Load"].Value + "|" + loader.DeviceProperties["Filename"].Value + "|" + loader.DeviceProperties["GrainCalibration"].Value);
 
             // blocks 1 and 2 of grain1 share load L1
             Assert.Equal("1 3 4", Keys(s.Regions.Cast<object>()));
             Assert.Equal(3, ((foRegion)s.Regions["1"]).Sites.Count);
             foRegion region = (foRegion)s.Regions["4"];
+            Assert.Equal("South 80", region.Domain.Name);
             Assert.Equal(s.Products["com6"], ((foProductUse)region.ProductUses[1]).Product);
             foSite first = region.Sites[0];
             Assert.Equal(new[] { -93.5, 42.1, (new DateTime(2024, 9, 21, 10, 0, 0) - Epoch).TotalSeconds, 180 }, new[] { first.X, first.Y, first.UTC, first.Heading });

@@ -111,8 +111,9 @@ namespace Host
                 return;
             }
             Feature[] cells = Shapefile.ReadAllFeatures(path);
-            Console.WriteLine("{0}: {1}, {2} cells; rates row by row: {3}", name, path, cells.Length,
-                string.Join(", ", cells.Select(c => Convert.ToDouble(c.Attributes["Value"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))));
+            Console.WriteLine("{0}: {1}, {2} cells; rates row by row: {3}{4}", name, path, cells.Length,
+                string.Join(", ", cells.Take(24).Select(c => Convert.ToDouble(c.Attributes["Value"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))),
+                cells.Length > 24 ? ", ..." : "");
         }
     }
 }

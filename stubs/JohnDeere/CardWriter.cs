@@ -41,14 +41,19 @@ namespace JohnDeere.EquipmentInterface.RCD
                 WriteCatalog(Directory.CreateDirectory(Path.Combine(rcd, c.FieldRef.ToString())).FullName, c);
         }
 
+        // Emptied only once open, so a file another reader holds open stays as it was.
         static void Xml(string path, Action<XmlWriter> write)
         {
             XmlWriterSettings settings = new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) };
-            using (XmlWriter w = XmlWriter.Create(path, settings))
+            using (FileStream file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
             {
-                w.WriteStartDocument();
-                write(w);
-                w.WriteEndDocument();
+                file.SetLength(0);
+                using (XmlWriter w = XmlWriter.Create(file, settings))
+                {
+                    w.WriteStartDocument();
+                    write(w);
+                    w.WriteEndDocument();
+                }
             }
         }
 
@@ -146,8 +151,7 @@ namespace JohnDeere.EquipmentInterface.RCD
                 }
             });
             List(w, "Machines", "Machine", s.Machines, m => { Attr(w, "machineTypeRef", m.MachineType); Serial(w, m); });
-            // Implement types are MachineType elements too: the setup reader looks implementTypeRef up among them.
-            List(w, "ImplementTypes", "MachineType", s.ImplementTypes, t => Attr(w, "referenceId", t.ReferenceId));
+            List(w, "ImplementTypes", "ImplementType", s.ImplementTypes, t => Attr(w, "referenceId", t.ReferenceId));
             List(w, "Implements", "Implement", s.Implements, i => { Attr(w, "implementTypeRef", i.ImplementType); Serial(w, i); });
             List(w, "Tasks", "Task", s.Tasks, t =>
             {
