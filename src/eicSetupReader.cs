@@ -154,6 +154,7 @@ namespace TorraNor.FODDs.eicSub2404
                     // loads.
                     xmlDoc.XmlResolver = null;
                     xmlDoc.Load(sr);
+                    sr.Close();
                     _nsm = BuildNameSpaceManager(xmlDoc);
                     ReadCrops(loader, xmlDoc);
                     // Farms name their client through clientRef and fields name their farm through
@@ -426,6 +427,7 @@ namespace TorraNor.FODDs.eicSub2404
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(sr);
+                sr.Close();
                 XmlNodeList boundaries = xmlDoc.GetElementsByTagName("Boundary");
                 if (boundaries.Count > 0)
                 {
@@ -452,6 +454,7 @@ namespace TorraNor.FODDs.eicSub2404
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             xmlDoc.Load(sr);
+            sr.Close();
 
             FieldImportExportCatalog catalog = new FieldImportExportCatalog(erid);
             try

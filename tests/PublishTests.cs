@@ -55,6 +55,8 @@ namespace eicSub2404.Tests
         static string Publish(IfoSummary3 summary, string card, string preserveGuidance = "True")
         {
             IfoPublisher publisher = Publisher(card);
+            publisher.Properties["Firmware"].Value = "GS2 3.3 (2010 Summer Bundle)";
+            publisher.Properties["ExportBoundaries"].Value = "True";
             publisher.Properties["PreserveGuidance"].Value = preserveGuidance;
             Assert.True(publisher.Publish(summary, FODM_PublishMasks.fpmRx, 0));
             return publisher.ResultXML;
@@ -78,12 +80,14 @@ namespace eicSub2404.Tests
             string result = Publish(a, card);
             Assert.Contains("2 fields were written to the card", result);
             Assert.Contains("3 varieties were written to the card", result);
+            Assert.DoesNotContain("<Error>", result);
             IfoSummary3 b = ReadSetup(card);
 
             Func<IfoDomain, object> domain = d => d.Key + " " + d.Name + " " + d.DomainType + " " + d.ReportedArea.Value + " " + d.BoundaryWKT;
             Assert.Equal(List(a.Domains, domain), List(b.Domains, domain));
             Assert.Contains("POLYGON((-93.5 42.1,", b.Domains["e1000000-0000-0000-0000-000000000001"].BoundaryWKT);
-            Assert.Equal(List(a.Crops, c => c.Name), List(b.Crops, c => c.Name));
+            Func<IfoCrop, object> crop = c => c.Name + " " + c.Properties["DeereLegacyID"].Value;
+            Assert.Equal(List(a.Crops, crop), List(b.Crops, crop));
             // Varieties keep their erids; they go under the "All Varieties" brand, whose name the reader puts first.
             Func<IfoProduct, object> product = p => p.Key + " " + p.ProductType + " " + p.ProductForm + " " + (p.ProductType == FODM_ProductTypes.FODM_PROD_SEED ? "" : p.Name);
             IEnumerable<IfoProduct> productsA = a.Products.Where(p => p.ProductType != FODM_ProductTypes.FODM_ProductType_Commodity);

@@ -19,11 +19,11 @@ namespace Host
                     return Catalog(args.Length > 1 ? args[1] : null);
                 case "read":
                     if (args.Length == 3)
-                        return Read(args[1], args[2]);
+                        return Read(args[1], Full(args[2]));
                     break;
                 case "guidance":
                     if (args.Length == 3)
-                        return Guidance(args[1], args[2]);
+                        return Guidance(Full(args[1]), Full(args[2]));
                     break;
                 case "settings":
                     if (args.Length == 2)
@@ -31,20 +31,26 @@ namespace Host
                     break;
                 case "fixup":
                     if (args.Length == 2)
-                        return Fixup(args[1]);
+                        return Fixup(Full(args[1]));
                     break;
                 case "publish":
                     if (args.Length == 3 || args.Length == 4)
-                        return Publish(args[1], args[2], args.Length == 4 ? args[3] : null);
+                        return Publish(Full(args[1]), Full(args[2]), args.Length == 4 ? Full(args[3]) : null);
                     break;
                 case "rx":
                     if (args.Length == 2)
-                        return Rx(args[1]);
+                        return Rx(Full(args[1]));
                     break;
             }
             Console.Error.WriteLine("usage: Host.exe catalog [key] | read <key> <card> | guidance <fromFieldFolder> <toFieldFolder>");
             Console.Error.WriteLine("       | settings <Grain|Cotton> | fixup <card> | publish <fromCard> <toCard> [grid.csv] | rx <card>");
             return 2;
+        }
+
+        // The host hands the plug-in absolute folders; under Mono a relative one joined with "\\RCD" is not found.
+        static string Full(string path)
+        {
+            return System.IO.Path.GetFullPath(path);
         }
 
         /// <summary>Lists the components and creates each by key and by index.</summary>

@@ -488,7 +488,7 @@ namespace TorraNor.COM.FODM
     public interface IfoFactory
     {
         string AddLandBridges(string wkt);
-        void ProjectLLtoXY(double lon, double lonDelta, double lat, double latDelta, ref double x, ref double y);
+        void ProjectLLtoXY(double lon1, double lat1, double lon2, double lat2, ref double x, ref double y);
         void ConvertRxToShapefile(string filename, IfoRx rx);
     }
 
