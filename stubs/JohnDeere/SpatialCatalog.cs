@@ -127,9 +127,12 @@ namespace JohnDeere.EquipmentInterface.SpatialCatalog
         public Boundary Boundary { get; set; }
         public Setup Setup { get; set; }
 
+        // Reads the catalog's first Boundary entry: its file name (the shapes stay in that file until Fill).
         public void DeSerialize(XPathNavigator node, VersionInfo version)
         {
-            throw new NotImplementedException();
+            XPathNavigator entry = node.SelectSingleNode("//*[local-name()='Boundary']");
+            if (entry != null)
+                Boundary = new Boundary { FileName = entry.GetAttribute("fileName", "") };
         }
     }
 
