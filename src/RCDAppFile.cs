@@ -291,6 +291,7 @@ namespace TorraNor.FODDs.eicSub2404
                             }
                         }
                     }
+                    rowsOn = masterOn > 0;
                     #endregion
 
                     #region Get SpatialValues
@@ -319,7 +320,7 @@ namespace TorraNor.FODDs.eicSub2404
                     uomDistance.LoadValue(taskRegion.SpatialLayer.Distance.SourceValue, uomTargetDistance, MPS_UOM_Units.MPS_UOM_NONE);
                     uomElevation.LoadValue(taskRegion.SpatialLayer.Elevation.SourceValue, uomTargetElevation, MPS_UOM_Units.MPS_UOM_NONE);
 
-                    uomWidth.LoadValue(width1, MPS_UOM_Units.MPS_UOM_ft, MPS_UOM_Units.MPS_UOM_NONE);
+                    uomWidth.LoadValue(width1, regionMachine.MaxWidth.Unit, MPS_UOM_Units.MPS_UOM_NONE);
                     #endregion
 
                     #region Mappable States
@@ -1211,6 +1212,7 @@ namespace TorraNor.FODDs.eicSub2404
 
                 product = loader.AddProductEx(variety.Erid.ToString(), variety.Name, "", uom, productType, productForm, null);
                 product.GUID = product.Key;
+                product.SubType = "crp" + crop.Id;
             }
 
             return product;

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using JohnDeere.EquipmentInterface;
-using JohnDeere.EquipmentInterface.RCD.DataModelConstants;
 using JohnDeere.EquipmentInterface.RCD.ImportData;
 using JohnDeere.EquipmentInterface.SpatialLibrary;
 using JohnDeere.GISGeneral;

@@ -2536,10 +2536,10 @@ namespace TorraNor.FODDs.eicSub2404
                             {
                                 pdv = new JohnDeere.EquipmentInterface.SpatialCatalog.PrescriptionDataValue();
                                 pdv.CropInput = daProduct.Erid;
-                                // The units are per acre. For example, a mapped unit "lb" becomes
-                                // "lbac-1".
-                                pdv.SourceUOM = TorraNorToDeereUOM(product.AppUOM.Unit) + "ac-1";
-                                pdv.TargetUOM = TorraNorToDeereUOM(product.AppUOM.Unit) + "ac-1";
+                                // The units are per acre. For example, a product in "lb" or "lb1ha-1"
+                                // becomes "lb1ac-1".
+                                pdv.SourceUOM = TorraNorToDeereUOM(product.AppUOM.Numerator) + "1ac-1";
+                                pdv.TargetUOM = TorraNorToDeereUOM(product.AppUOM.Numerator) + "1ac-1";
                                 if (product.ProductForm == FODM_ProductForms.FODM_PROD_FORM_CARDS)
                                 {
                                     representation = "vrSeedRateSeedsControl";

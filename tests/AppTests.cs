@@ -41,9 +41,12 @@ namespace eicSub2404.Tests
             Assert.Equal("P1197 Water Glyphosate", string.Join(" ", region.ProductUses.Cast<foProductUse>().Select(u => u.Product.Name)));
             Assert.Equal(FODM_ProductTypes.FODM_PT_Seed, loader.Summary.Products["a1000000-0000-0000-0000-000000000001"].ProductType);
             Assert.Equal("crp6", loader.Summary.Crops[1].Key);
+            Assert.Equal("crp6", loader.Summary.Products["a1000000-0000-0000-0000-000000000001"].SubType);
 
             foSite first = region.Sites[0];
             Assert.Equal(new[] { -93.61, 42.01 }, new[] { first.X, first.Y });
+            // the machine's 240 in span, as the site's width in feet
+            Assert.Equal(20, first.Values[2].Value, 6);
             // Sensor1 (meter 1), its slaves Sensor1:1 and Sensor1:2, Sensor2 (meter 2), Sensor3 (spraying)
             Assert.Equal(new[] { 32100, 32100, 32100, 31900, 19.5 }, first.SensorValues.Select(v => v.Value).ToArray());
             // section 3 (meter 2) is off at the last point
@@ -92,8 +95,10 @@ namespace eicSub2404.Tests
             // region 6 (interval 1 s): 500 cm, 200 cm (below 12 ft), 20000 cm (over 600 ft per second)
             Assert.Equal(new[] { FODM_MappableStates.FODM_MS_On, FODM_MappableStates.FODM_MS_OutsideLimits, FODM_MappableStates.FODM_MS_Outlier },
                 ((foRegion)loader.Summary.Regions["6"]).Sites.Select(s => s.State).ToArray());
-            // region 7: zero interval
-            Assert.Equal(FODM_MappableStates.FODM_MS_OutsideLimits, ((foRegion)loader.Summary.Regions["7"]).Sites.Single().State);
+            // region 7: zero interval, then every section off (not mappable, not working)
+            foSite[] sites = ((foRegion)loader.Summary.Regions["7"]).Sites.ToArray();
+            Assert.Equal(new[] { FODM_MappableStates.FODM_MS_OutsideLimits, FODM_MappableStates.FODM_MS_NotMappable }, sites.Select(s => s.State).ToArray());
+            Assert.Equal(new[] { true, false }, sites.Select(s => s.IsWorking).ToArray());
         }
 
         [Fact]

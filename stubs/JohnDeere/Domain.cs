@@ -1,5 +1,5 @@
 // Stand-in for the equipment-interface engine (namespaces JohnDeere.*), written from its callers in src/.
-// Domain enums, common entity base and schema/validation types, data-model constants.
+// Domain enums, common entity base and schema/validation types.
 using System;
 
 namespace JohnDeere.EquipmentInterface.Domain
@@ -98,19 +98,5 @@ namespace JohnDeere.EquipmentInterface.RCD.Common
         public string Text { get; private set; }
         public object Item { get; private set; }
         public override string ToString() { return Text; }
-    }
-}
-
-namespace JohnDeere.EquipmentInterface.RCD.DataModelConstants
-{
-    // Representation ids the readers compare against.
-    public static class RepresentationIds
-    {
-        public const string YieldWetMass = "vrYieldWetMass";
-        public const string YieldMass = "vrYieldMass";
-        public const string HarvestMoisture = "vrHarvestMoisture";
-        public const string RecordingStatusOn = "dtiRecordingStatusOn";
-        public const string Harvest = "dtiHarvest";
-        public const string Seeding = "dtiSeeding";
     }
 }

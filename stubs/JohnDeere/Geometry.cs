@@ -153,11 +153,6 @@ namespace JohnDeere.GISGeneral
         public BaseNumber Y { get { return _point.Y; } }
     }
 
-    public class SpatialValueType : ISpatialValueType
-    {
-        public DefinedTypeValue ValueType { get; set; }
-    }
-
     public class SpatialValueDefinedType : ISpatialValueDefinedType
     {
         public DefinedTypeValue Value { get; set; }

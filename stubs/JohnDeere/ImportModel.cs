@@ -135,7 +135,6 @@ namespace JohnDeere.EquipmentInterface.RCD.ImportData
     // A logged column of defined-type values; SpatialValue holds the value at the current point.
     public class DefinedTypeColumn
     {
-        public string RepresentationDomainId { get; set; } = "";
         public ISpatialValue SpatialValue { get; set; }
     }
 }

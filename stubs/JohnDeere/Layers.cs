@@ -34,7 +34,6 @@ namespace JohnDeere.SpatialCatalog
         public UnitOfMeasure XUnit { get; private set; }
         public UnitOfMeasure YUnit { get; private set; }
         public ItemCursor<IShape> Shapes { get; } = new ItemCursor<IShape>();
-        public List<LayerValueInt32> Values { get; } = new List<LayerValueInt32>();
 
         public int ShapeCount { get { return Shapes.Items.Count; } }
         public IShape CurrentShape { get { return Shapes.Current; } }
@@ -47,14 +46,7 @@ namespace JohnDeere.SpatialCatalog
 
         public ISpatialValueInt32 AddSpatialValueInt32()
         {
-            return AddValue(false);
-        }
-
-        protected LayerValueInt32 AddValue(bool ic)
-        {
-            LayerValueInt32 value = new LayerValueInt32(this, ic);
-            Values.Add(value);
-            return value;
+            return new LayerValueInt32(this);
         }
     }
 
@@ -63,19 +55,17 @@ namespace JohnDeere.SpatialCatalog
     {
         readonly SpatialLayer _layer;
 
-        public LayerValueInt32(SpatialLayer layer, bool ic)
+        readonly Dictionary<int, int> _records = new Dictionary<int, int>();
+
+        public LayerValueInt32(SpatialLayer layer)
         {
             _layer = layer;
-            IC = ic;
         }
-
-        public bool IC { get; private set; }
-        public Dictionary<int, int> Records { get; } = new Dictionary<int, int>();
 
         public int Value
         {
-            get { int v; return Records.TryGetValue(_layer.Position, out v) ? v : 0; }
-            set { Records[_layer.Position] = value; }
+            get { int v; return _records.TryGetValue(_layer.Position, out v) ? v : 0; }
+            set { _records[_layer.Position] = value; }
         }
     }
 }
@@ -90,7 +80,7 @@ namespace JohnDeere.SpatialII.DefaultImplementation
 
         public ISpatialValueInt32 AddSpatialICValueInt32()
         {
-            return AddValue(true);
+            return AddSpatialValueInt32();
         }
     }
 

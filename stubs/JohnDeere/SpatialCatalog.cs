@@ -28,18 +28,12 @@ namespace JohnDeere.EquipmentInterface.SpatialCatalog
     {
         public MBR(string representation, string sourceUnit, string targetUnit, double maxLat, double minLat, double maxLon, double minLon)
         {
-            Representation = representation;
-            SourceUnit = sourceUnit;
-            TargetUnit = targetUnit;
             MaxLat = maxLat;
             MinLat = minLat;
             MaxLon = maxLon;
             MinLon = minLon;
         }
 
-        public string Representation { get; private set; }
-        public string SourceUnit { get; private set; }
-        public string TargetUnit { get; private set; }
         public double MaxLat { get; private set; }
         public double MinLat { get; private set; }
         public double MaxLon { get; private set; }

@@ -60,7 +60,6 @@ namespace JohnDeere.UnitSystem
         public double SourceValue { get; set; }
         public UnitOfMeasure SourceUnitOfMeasure { get; set; }
         public double TargetValue { get { return SourceValue; } }
-        public UnitOfMeasure TargetUnitOfMeasure { get { return SourceUnitOfMeasure; } }
         public string TargetUnitLabel { get { return SourceUnitOfMeasure == null ? "" : SourceUnitOfMeasure.DomainID; } }
 
         public override string ToString()
@@ -115,12 +114,6 @@ namespace JohnDeere.Utilities
     {
         public VersionInfo(int major, int minor)
         {
-            Major = major;
-            Minor = minor;
         }
-
-        public int Major { get; private set; }
-        public int Minor { get; private set; }
-        public override string ToString() { return Major + "." + Minor; }
     }
 }
