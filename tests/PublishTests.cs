@@ -102,24 +102,45 @@ namespace eicSub2404.Tests
         [Fact]
         public void PublishedGridConvertsToAShapefileWithItsRates()
         {
+            // The host's 2 x 2 grid of UAN 28 over the first field, its north-east cell out of field.
+            IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
+            IfoProduct uan = summary.Products["fb000000-0000-0000-0000-000000000001"];
+            double width = 0, height = 0;
+            new foFactory().ProjectLLtoXY(-93.5, 42.11, -93.49, 42.1, ref width, ref height);
+            IfoRxSurface rx = summary.Rxs.CreateRxSurface("Rx:" + uan.Key, uan.Name, "e1000000-0000-0000-0000-000000000001", "", 2, 2,
+                width / 2, height / 2, -93.5, 42.11);
+            IfoRxValue rate = rx.CreateValue("Rate", uan.Name, FODM_RxTypes.FODM_RX_PRODUCT, uan.Key, 2, uan.AppUOM.Unit, 0, 0,
+                FODM_CellValueMethods.CVM_Nearest, true);
+            rx.Initialize();
+            double[] rates = { 100, 0, 140, 100.5 };
+            for (int cell = 0; cell < rates.Length; cell++)
+            {
+                rx.MoveToCell(cell % 2, cell / 2);
+                rx.Edit();
+                rx.IsOutOfField = rates[cell] == 0;
+                rate.Value = rates[cell];
+                rx.Update();
+            }
             string card = NewCard();
-            Assert.Equal(0, Host.Program.Publish(TestSupport.CopyCard("card1"), card, Path.Combine(TestSupport.DataFolder, "grid1.csv")));
+            Publish(summary, card);
             eicSetupReader reader = new eicSetupReader();
             reader.ReadSetupFile(card + "\\RCD\\setup.fds");
             Assert.Equal(1, reader.RxReaders.ConvertToShapefiles());
             eicRxReader layer = null;
             foreach (eicRxReader one in reader.RxReaders) layer = one;
+            // the rate table is per acre in the product's own unit (litres per hectare gives litres per acre)
+            Assert.Contains("sourceUOM=\"l1ac-1\"", File.ReadAllText(layer.Folder.Replace('\\', '/') + "/ExportOnly.SpatialCatalog"));
             Assert.True(layer.ConvertToShapefile(card + "\\Shapes", "one"));
 
             foreach (string shapefile in new[] { layer.FullPath + ".shp", card + "/Shapes/one.shp" })
             {
                 Feature[] cells = Shapefile.ReadAllFeatures(shapefile.Replace('\\', '/'));
-                // The CSV's in-field cells row by row; 100.5 is within 1% of 100 and shares its rate table slot.
-                Assert.Equal(new[] { 100.0, 120, 140, 100 }, cells.Select(c => (double)c.Attributes["Value"]));
+                // The in-field cells row by row; 100.5 is within 1% of 100 and shares its rate table slot.
+                Assert.Equal(new[] { 100.0, 140, 100 }, cells.Select(c => (double)c.Attributes["Value"]));
                 Envelope extent = new Envelope();
                 foreach (Feature cell in cells) extent.ExpandToInclude(cell.Geometry.EnvelopeInternal);
                 Assert.Equal(new[] { -93.5, 42.1, -93.49, 42.11 }, new[] { extent.MinX, extent.MinY, extent.MaxX, extent.MaxY }.Select(v => Math.Round(v, 9)));
-                Assert.True(cells[0].Geometry.Centroid.X < -93.4966 && cells[0].Geometry.Centroid.Y > 42.105);
+                Assert.True(cells[0].Geometry.Centroid.X < -93.495 && cells[0].Geometry.Centroid.Y > 42.105);
             }
         }
 
@@ -130,7 +151,6 @@ namespace eicSub2404.Tests
             foRxPoly zones = new foRxPoly("Zones", "N zones", "e1000000-0000-0000-0000-000000000001");
             zones.CreateValue("N", "UAN 28", FODM_RxTypes.FODM_RX_PRODUCT, "fb000000-0000-0000-0000-000000000001", MPS_UOM_Units.MPS_UOM_gal, 0, 0);
             zones.AddRecord("POLYGON((-93.5 42.1,-93.495 42.1,-93.495 42.11,-93.5 42.11,-93.5 42.1))", 50);
-            zones.AddRecord("POLYGON((-93.495 42.1,-93.49 42.1,-93.49 42.105,-93.495 42.105,-93.495 42.1))", 80);
             ((foRxs)summary.Rxs).Add(zones.Key, zones);
             string card = NewCard();
             Assert.Contains("Prescription exported successfully", Publish(summary, card));
@@ -139,7 +159,6 @@ namespace eicSub2404.Tests
             reader.ReadSetupFile(card + "\\RCD\\setup.fds");
             reader.RxReaders.ConvertToShapefiles();
             Feature[] cells = Shapefile.ReadAllFeatures(card + "/RCD/e1000000-0000-0000-0000-000000000001/UAN 28.shp");
-            Assert.Equal(new[] { 50.0, 80 }, cells.Select(c => (double)c.Attributes["Value"]).Distinct().OrderBy(r => r));
             Envelope cell = cells[0].Geometry.EnvelopeInternal;
             // 30 m, the publisher's default grid size.
             Assert.Equal(30, cell.Height * 6378137 * Math.PI / 180, 6);

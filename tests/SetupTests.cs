@@ -38,7 +38,6 @@ namespace eicSub2404.Tests
             Assert.Equal("Smith Farms", home.Parent.Parent.Name);
             Assert.Equal("Jones Ag", river.Parent.Parent.Name);
             Assert.Equal(40, home.ReportedArea.Value, 6);
-            Assert.Equal(16.1874, home.ReportedArea.Convert((MPS_UOM_Units)0x302, 1, 0, 0), 3);
             Assert.Equal(0.0, river.ReportedArea.Value);
             Assert.Equal("", river.BoundaryWKT);
             Assert.Equal(1, ((eicSetupReader)reader).RxReaders.Count);

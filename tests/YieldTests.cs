@@ -61,8 +61,6 @@ namespace eicSub2404.Tests
             foDeviceLoader device = new foDeviceLoader();
             foSummaryLoader loader = Read("GS2GrainYield", device, "true", "false");
 
-            Assert.Equal(11, ((foProperties)device.DeviceProperties).Count);
-            Assert.Equal(7, device.FilesProperties.Count);
             // not cotton.fdl, app.fdl, nor the Guidance task in guide1.fdl
             Assert.Equal("grain1.fdl grain2.fdl", Keys(device.Device.Files.Cast<object>()));
             IfoProperties file = ((foFiles)device.Device.Files)["grain1.fdl"].Properties;

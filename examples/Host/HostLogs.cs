@@ -1,9 +1,8 @@
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
+using Microsoft.Win32;
 using TorraNor.FODDs.eicSub2404;
 
 namespace Host
@@ -12,34 +11,35 @@ namespace Host
     {
         /// <summary>
         /// Opens the harvest settings dialog (eicYield.ShowAdvanced) for "Grain" or "Cotton"; prints the settings
-        /// before, the result, and the settings a new import reads back.
+        /// saved for the user before, the result, and the saved settings after.
         /// </summary>
         public static int Settings(string context)
         {
-            string key = context.Equals("Grain", StringComparison.OrdinalIgnoreCase) ? "GS2GrainYield"
-                : context.Equals("Cotton", StringComparison.OrdinalIgnoreCase) ? "GS2CottonYield" : null;
-            if (key == null)
+            string name = new[] { "Grain", "Cotton" }.FirstOrDefault(n => n.Equals(context, StringComparison.OrdinalIgnoreCase));
+            if (name == null)
             {
                 Console.Error.WriteLine("settings: Grain or Cotton");
                 return 2;
             }
             eicDescriptions descriptions = (eicDescriptions)Common.CreateObject("eicSub2404.eicDescriptions");
-            eicYield yield = (eicYield)descriptions.InstantiateFODD(key);
-            Console.WriteLine("{0} (context '{1}') settings:", key, yield.Context);
-            PrintSettings(yield);
+            eicYield yield = (eicYield)descriptions.InstantiateFODD("GS2" + name + "Yield");
+            Console.WriteLine("GS2{0}Yield (context '{1}'); saved settings:", name, yield.Context);
+            PrintSettings(name);
             Console.WriteLine("ShowAdvanced: {0}", yield.ShowAdvanced());
-            Console.WriteLine("a new import reads:");
-            PrintSettings((eicYield)descriptions.InstantiateFODD(key));
+            Console.WriteLine("saved settings:");
+            PrintSettings(name);
             return 0;
         }
 
-        // The host sees the settings only in the dialog; the start looks into the import's collection to print them.
-        static void PrintSettings(eicYield yield)
+        // The values saved under the user's key; none until the dialog is first confirmed with OK.
+        static void PrintSettings(string name)
         {
-            object import = typeof(eicYield).GetField("_import", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(yield);
-            NameValueCollection parameters = (NameValueCollection)import.GetType().GetProperty("Parameters").GetValue(import, null);
-            foreach (string name in parameters.AllKeys.Where(k => k != "CardPath"))
-                Console.WriteLine("  {0} = {1}", name, parameters[name]);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\VB And VBA Program Settings\FODM\TorraNorGS2\" + name + "Import"))
+            {
+                string[] values = key == null ? new string[0] : key.GetValueNames();
+                if (values.Length == 0) Console.WriteLine("  (none saved)");
+                foreach (string value in values) Console.WriteLine("  {0} = {1}", value, key.GetValue(value));
+            }
         }
 
         /// <summary>

@@ -17,8 +17,6 @@ namespace Host
         /// </summary>
         public static int Publish(string fromCard, string toCard, string gridCsv)
         {
-            fromCard = Path.GetFullPath(fromCard);
-            toCard = Path.GetFullPath(toCard);
             IfoSummary3 summary = new eicSetupReader().ReadSetupFile(fromCard + "\\RCD\\setup.fds");
             if (summary == null)
             {
@@ -81,7 +79,6 @@ namespace Host
         /// </summary>
         public static int Rx(string card)
         {
-            card = Path.GetFullPath(card);
             eicSetupReader reader = new eicSetupReader();
             if (reader.ReadSetupFile(card + "\\RCD\\setup.fds") == null)
             {

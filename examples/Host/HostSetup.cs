@@ -27,7 +27,7 @@ namespace Host
             foCallBack callback = new foCallBack();
             Console.WriteLine("{0} ({1}, context '{2}'): LoadDeviceProperties {3}", key, fodd.Name, fodd.Context, fodd.LoadDeviceProperties(deviceLoader));
             Console.WriteLine("declared device properties: {0}; file columns: {1}", string.Join(", ", deviceLoader.DeviceProperties.Cast<IfoProperty>().Select(p => p.Key)),
-                string.Join(", ", deviceLoader.FilesProperties.Select(c => c.Name)));
+                string.Join(", ", deviceLoader.FilesProperties));
             Console.WriteLine("ValidateFolder: {0}", fodd.ValidateFolder(deviceLoader, card, callback));
             Console.WriteLine("files: {0}", ((foFiles)deviceLoader.Device.Files).Count);
             foreach (IfoFile f in deviceLoader.Device.Files)

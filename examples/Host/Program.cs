@@ -57,7 +57,6 @@ namespace Host
         public static int Catalog(string extraKey)
         {
             eicDescriptions descriptions = (eicDescriptions)Common.CreateObject("eicSub2404.eicDescriptions");
-            IfoFODDDescriptions2 catalog = descriptions;
             Console.WriteLine("{0} components", descriptions.Count);
             int index = 0;
             foreach (eicDescription d in descriptions)

@@ -64,22 +64,19 @@ namespace JohnDeere.EquipmentInterface.RCD
             w.WriteAttributeString(name, value is double ? ((double)value).ToString("R", Inv) : Convert.ToString(value, Inv));
         }
 
-        // Opens an element with the entity's erid (unless empty), name, sourceNode and lastModified.
+        // Opens an element with the entity's erid (unless empty) and name.
         static void Start(XmlWriter w, string element, string ns, DefinedEntity e)
         {
             w.WriteStartElement(element, ns);
             if (e.Erid != Guid.Empty) Attr(w, "erid", e.Erid);
             Attr(w, "name", e.Name);
-            if (e.SourceNode != Guid.Empty) Attr(w, "sourceNode", e.SourceNode);
-            if (e.LastModified != default(DateTime)) Attr(w, "lastModified", XmlConvert.ToString(e.LastModified, XmlDateTimeSerializationMode.RoundtripKind));
         }
 
-        // A number with its unit (and representation): <name representation sourceUOM value/>.
+        // A number with its unit: <name sourceUOM value/>.
         static void Number(XmlWriter w, string element, BaseNumber n)
         {
             if (n == null) return;
             w.WriteStartElement(element, SetupNs);
-            if (n is RepresentationSystem.VariableNumber) Attr(w, "representation", ((RepresentationSystem.VariableNumber)n).RepresentationDomainId);
             if (n.SourceUnitOfMeasure != null) Attr(w, "sourceUOM", n.SourceUnitOfMeasure.DomainID);
             Attr(w, "value", n.SourceValue);
             w.WriteEndElement();
@@ -108,7 +105,6 @@ namespace JohnDeere.EquipmentInterface.RCD
         static void WriteSetup(XmlWriter w, Setup s)
         {
             w.WriteStartElement("Setup", SetupNs);
-            if (s.FileSchemaVersion != null) Attr(w, "schemaVersion", s.FileSchemaVersion.Content.Major + "." + s.FileSchemaVersion.Content.Minor);
             List(w, "Clients", "Client", s.Clients, null);
             List(w, "Farms", "Farm", s.Farms, f => Attr(w, "clientRef", f.Client));
             List(w, "Fields", "Field", s.Fields, f => { Attr(w, "farmRef", f.Farm); Number(w, "Area", f.Area); });
@@ -117,8 +113,6 @@ namespace JohnDeere.EquipmentInterface.RCD
             {
                 Attr(w, "id", c.Id);
                 Attr(w, "legacyId", c.LegacyCropTag);
-                Number(w, "CropWeight", c.CropWeight);
-                Number(w, "StandardPayableMoisture", c.StandardPayableMoisture);
                 foreach (CropVariety v in c.CropVarieties)
                 {
                     Start(w, "CropVariety", SetupNs, v);
@@ -134,12 +128,11 @@ namespace JohnDeere.EquipmentInterface.RCD
             List(w, "ProductMixes", "ProductMix", s.ProductMixes, m =>
             {
                 Attr(w, "materialClassification", Material(m.MaterialClass));
-                Attr(w, "locked", XmlConvert.ToString(m.Locked));
                 Number(w, "SolutionRate", m.SolutionRate);
                 if (m.Carrier != null) MixPart(w, "Carrier", m.Carrier.Product, m.Carrier.SolutionRate);
                 foreach (ProductMixComponent c in m.ProductMixComponents) MixPart(w, "ProductMixComponent", c.Product, c.SolutionRate);
             });
-            List(w, "Operators", "Operator", s.Operators, o => { if (o.OperatorLicense.Length > 0) Attr(w, "license", o.OperatorLicense); });
+            List(w, "Operators", "Operator", s.Operators, null);
             List(w, "MachineTypes", "MachineType", s.MachineTypes, t =>
             {
                 Attr(w, "referenceId", t.ReferenceId);
@@ -150,26 +143,13 @@ namespace JohnDeere.EquipmentInterface.RCD
                     w.WriteEndElement();
                 }
             });
-            List(w, "Machines", "Machine", s.Machines, m => { Attr(w, "machineTypeRef", m.MachineType); Serial(w, m); });
+            List(w, "Machines", "Machine", s.Machines, m => Attr(w, "machineTypeRef", m.MachineType));
             List(w, "ImplementTypes", "ImplementType", s.ImplementTypes, t => Attr(w, "referenceId", t.ReferenceId));
-            List(w, "Implements", "Implement", s.Implements, i => { Attr(w, "implementTypeRef", i.ImplementType); Serial(w, i); });
-            List(w, "Tasks", "Task", s.Tasks, t =>
-            {
-                foreach (Operation o in t.Operations)
-                {
-                    w.WriteStartElement("Operation", SetupNs);
-                    Attr(w, "operationClass", o.OperationClass);
-                    w.WriteEndElement();
-                }
-            });
+            List(w, "Implements", "Implement", s.Implements, i => Attr(w, "implementTypeRef", i.ImplementType));
+            List(w, "Tasks", "Task", s.Tasks, null);
             List(w, "UserDefinedTypes", "UserDefinedType", s.UserDefinedTypes, null);
             List(w, "FlagTypes", "NamedFlagType", s.FlagTypes, null);
             w.WriteEndElement();
-        }
-
-        static void Serial(XmlWriter w, Equipment e)
-        {
-            if (e.SerialNumber.Length > 0) Attr(w, "serialNumber", e.SerialNumber);
         }
 
         static void MixPart(XmlWriter w, string element, CropInputComponent product, BaseNumber rate)
@@ -184,19 +164,9 @@ namespace JohnDeere.EquipmentInterface.RCD
         {
             Start(w, element, null, item);
             Attr(w, "fileName", item.FileName);
-            Attr(w, "geometryType", item.GeometryType == GeometryType.GeometryTypeGRID ? "GRID" : "POLYGON");
-            if (item.MBR != null)
-            {
-                w.WriteStartElement("MBR");
-                Attr(w, "maxLat", item.MBR.MaxLat);
-                Attr(w, "minLat", item.MBR.MinLat);
-                Attr(w, "maxLon", item.MBR.MaxLon);
-                Attr(w, "minLon", item.MBR.MinLon);
-                w.WriteEndElement();
-            }
         }
 
-        // ImportExport.SpatialCatalog: the boundary (its shapes in their own file) and the catalog's own setup.
+        // ImportExport.SpatialCatalog: the boundary (its shapes in their own file).
         static void WriteCatalog(string folder, FieldImportExportCatalog c)
         {
             Boundary b = c.Boundary;
@@ -204,24 +174,13 @@ namespace JohnDeere.EquipmentInterface.RCD
             Xml(Path.Combine(folder, "ImportExport.SpatialCatalog"), w =>
             {
                 w.WriteStartElement("SpatialCatalog", ImportExportNs);
-                Attr(w, "fieldRef", c.FieldRef);
                 w.WriteStartElement("SpatialItems");
                 if (b != null)
                 {
                     Item(w, "Boundary", b);
-                    foreach (BoundaryAttributes a in b.NameIdPairs.Values)
-                    {
-                        w.WriteStartElement("BoundaryAttributes");
-                        Attr(w, "id", a.Id);
-                        Attr(w, "name", a.Name);
-                        Attr(w, "passable", XmlConvert.ToString(a.Passable));
-                        Attr(w, "useDrivenHeadland", XmlConvert.ToString(a.UseDrivenHeadLand));
-                        w.WriteEndElement();
-                    }
                     w.WriteEndElement();
                 }
                 w.WriteEndElement();
-                if (c.Setup != null) WriteSetup(w, c.Setup);
                 w.WriteEndElement();
             });
             if (b != null) WriteBoundary(Path.Combine(folder, b.FileName), b);
@@ -263,7 +222,6 @@ namespace JohnDeere.EquipmentInterface.RCD
             Xml(Path.Combine(folder, "ExportOnly.SpatialCatalog"), w =>
             {
                 w.WriteStartElement("SpatialCatalog", ExportNs);
-                Attr(w, "fieldRef", c.FieldRef);
                 w.WriteStartElement("SpatialItems");
                 foreach (PrescriptionLayer layer in c.PrescriptionLayers)
                 {
@@ -272,11 +230,6 @@ namespace JohnDeere.EquipmentInterface.RCD
                     w.WriteStartElement("PrescriptionDataValue");
                     Attr(w, "cropInputRef", d.CropInput);
                     Attr(w, "sourceUOM", d.SourceUOM);
-                    Attr(w, "targetUOM", d.TargetUOM);
-                    Attr(w, "representation", d.VariableRepresentation);
-                    Attr(w, "dataPlaneId", d.DataPlaneID);
-                    if (d.OutOfFieldRate != null) Attr(w, "outOfFieldRate", d.OutOfFieldRate.SourceValue);
-                    if (d.LossOfGPSRate != null) Attr(w, "lossOfGPSRate", d.LossOfGPSRate.SourceValue);
                     foreach (KeyValuePair<byte, double> rate in d.RateValues)
                     {
                         w.WriteStartElement("ValueLookup");
@@ -292,7 +245,6 @@ namespace JohnDeere.EquipmentInterface.RCD
                 {
                     Item(w, "VarietyLocatorLayer", vl);
                     w.WriteStartElement("VarietyDataValue");
-                    Attr(w, "dataPlaneId", vl.VarietyDataValue.DataPlaneID);
                     foreach (KeyValuePair<byte, Guid> alias in vl.VarietyDataValue.CropInputAliases)
                     {
                         w.WriteStartElement("CropInputAlias");

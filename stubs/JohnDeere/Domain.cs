@@ -69,22 +69,14 @@ namespace JohnDeere.EquipmentInterface.RCD.Common
     {
         public FileSchemaContentVersion(int major, int minor)
         {
-            Major = major;
-            Minor = minor;
         }
-
-        public int Major { get; private set; }
-        public int Minor { get; private set; }
     }
 
     public class FileSchemaVersion
     {
         public FileSchemaVersion(FileSchemaContentVersion content)
         {
-            Content = content;
         }
-
-        public FileSchemaContentVersion Content { get; private set; }
     }
 
     public class ValidationMessage

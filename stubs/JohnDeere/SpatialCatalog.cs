@@ -23,21 +23,12 @@ namespace JohnDeere.EquipmentInterface.SpatialCatalog
         GeometryTypeGRID = 2
     }
 
-    // Minimum bounding rectangle.
+    // Minimum bounding rectangle; the card's files carry the extents, so nothing of it is kept.
     public class MBR
     {
         public MBR(string representation, string sourceUnit, string targetUnit, double maxLat, double minLat, double maxLon, double minLon)
         {
-            MaxLat = maxLat;
-            MinLat = minLat;
-            MaxLon = maxLon;
-            MinLon = minLon;
         }
-
-        public double MaxLat { get; private set; }
-        public double MinLat { get; private set; }
-        public double MaxLon { get; private set; }
-        public double MinLon { get; private set; }
     }
 
     // An item of a spatial catalog, stored in its own file (FileName) beside the catalog.

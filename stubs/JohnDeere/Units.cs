@@ -77,10 +77,7 @@ namespace JohnDeere.RepresentationSystem
         public VariableNumber(string representationDomainId, BaseNumber number)
             : base(number.SourceValue, number.SourceUnitOfMeasure)
         {
-            RepresentationDomainId = representationDomainId;
         }
-
-        public string RepresentationDomainId { get; private set; }
     }
 
     public class Representation

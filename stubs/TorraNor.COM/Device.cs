@@ -1,6 +1,5 @@
 // Stand-in for what the host program hands a reader: the device loader with its device and file list, and the
 // progress callback. Written from the callers in src/; public classes a host program or a test can create.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -8,31 +7,23 @@ using System.Runtime.InteropServices;
 
 namespace TorraNor.COM.FODM
 {
-    // A column the reader asks the host to show in its file list.
-    public class foColumn
-    {
-        public string Key, Name;
-        public int Width;
-        public FODM_ColumnAlignments Alignment;
-        public bool Visible;
-    }
-
     [ComVisible(true)]
     public class foDeviceLoader : IfoDeviceLoader
     {
         readonly foDevice _device = new foDevice();
         readonly foProperties _deviceProperties = new foProperties();
-        readonly List<foColumn> _columns = new List<foColumn>();
+        // The names of the columns the reader asks the host to show in its file list.
+        readonly List<string> _columns = new List<string>();
 
         public IfoDevice Device { get { return _device; } }
         public IfoProperties DeviceProperties { get { return _deviceProperties; } }
-        public IList<foColumn> FilesProperties { get { return _columns; } }
+        public IList<string> FilesProperties { get { return _columns; } }
 
         public void AddDeviceProperty(string key, string name, string value) { _deviceProperties.Create(key, name, value); }
 
         public void AddFilesProperty(string key, string name, int width, FODM_ColumnAlignments alignment, bool visible)
         {
-            _columns.Add(new foColumn { Key = key, Name = name, Width = width, Alignment = alignment, Visible = visible });
+            _columns.Add(name);
         }
     }
 
@@ -78,29 +69,23 @@ namespace TorraNor.COM.FODM
         public object Tag { get; set; }
     }
 
-    // Keeps the progress range and position; Progress returns false once Cancel is set.
+    // Keeps the progress range's end and the position; Progress returns false once Cancel is set.
     [ComVisible(true)]
     public class foCallBack : IfoCallBack
     {
-        public FODM_ProgressTypes ProgressType { get; private set; }
-        public double Min { get; private set; }
         public double Max { get; private set; }
         public double Position { get; private set; }
-        public bool Active { get; private set; }
         public bool Cancel { get; set; }
-        // Called on every Progress, for a host that shows it.
-        public Action<double> OnProgress { get; set; }
 
         public void StartProgress(FODM_ProgressTypes eType, double dMin, double dMax)
         {
-            ProgressType = eType; Min = dMin; Max = dMax; Position = dMin; Active = true;
+            Max = dMax; Position = dMin;
         }
         public bool Progress(double dValue)
         {
             Position = dValue;
-            if (OnProgress != null) OnProgress(dValue);
             return !Cancel;
         }
-        public void EndProgress() { Active = false; }
+        public void EndProgress() { }
     }
 }

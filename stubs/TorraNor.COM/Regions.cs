@@ -14,7 +14,7 @@ namespace TorraNor.COM.FODM
     public class foExtent : IfoExtent
     {
         double _minLat = double.MaxValue, _maxLat = double.MinValue, _minLon = double.MaxValue, _maxLon = double.MinValue;
-        public bool IsEmpty { get { return _minLat > _maxLat; } }
+        bool IsEmpty { get { return _minLat > _maxLat; } }
         public double MinLat { get { return IsEmpty ? 0 : _minLat; } }
         public double MaxLat { get { return IsEmpty ? 0 : _maxLat; } }
         public double MinLon { get { return IsEmpty ? 0 : _minLon; } }

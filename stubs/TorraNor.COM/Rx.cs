@@ -57,8 +57,6 @@ namespace TorraNor.COM.FODM
         public string DomainKey { get; private set; }
         public int NumXCells { get; private set; }
         public int NumYCells { get; private set; }
-        public double CellWidth { get; private set; }
-        public double CellHeight { get; private set; }
         public IfoExtent Extent { get { return _extent; } }
         public IfoList<IfoRxValue> Values { get { return _values; } }
         public int XIdx { get { return NumXCells == 0 ? 0 : _cell % NumXCells; } }
@@ -68,7 +66,7 @@ namespace TorraNor.COM.FODM
 
         internal void Define(string key, string name, string domainKey, int numX, int numY, double cellWidth, double cellHeight, double originX, double originY)
         {
-            Key = key; Name = name; DomainKey = domainKey; NumXCells = numX; NumYCells = numY; CellWidth = cellWidth; CellHeight = cellHeight;
+            Key = key; Name = name; DomainKey = domainKey; NumXCells = numX; NumYCells = numY;
             _originX = originX; _originY = originY;
             _degY = cellHeight / Gis.MetresPerDegree;
             double south = originY - numY * _degY;

@@ -163,12 +163,11 @@ namespace TorraNor.COM.FODM
         public FODM_ProductForms ProductForm { get; private set; }
         public ImpsUOM AppUOM { get; private set; }
         public IfoMixElements MixElements { get; private set; }
-        public ImpsUOM RateUOM { get; private set; }
         public ImpsUOMValue DefaultRate { get; private set; }
 
         public void AssignUnits(ImpsUOM rateUOM, ImpsUOMValue defaultRate, ImpsUOM rateUOM2, ImpsUOMValue defaultRate2)
         {
-            RateUOM = rateUOM; DefaultRate = defaultRate;
+            DefaultRate = defaultRate;
         }
     }
 

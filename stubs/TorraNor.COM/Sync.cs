@@ -29,7 +29,7 @@ namespace TorraNor.COM.FODM
         public IfoSyncItem CreateSyncItem(FODM_SyncCategories category, string appKey, string foddKey, int option1, int option2)
         {
             if (string.IsNullOrEmpty(foddKey) && CreateGUIDs) foddKey = Guid.NewGuid().ToString();
-            foSyncItem item = new foSyncItem(category, appKey, foddKey, Scope);
+            foSyncItem item = new foSyncItem(category, appKey, foddKey);
             _items.Add(item);
             return item;
         }
@@ -51,13 +51,12 @@ namespace TorraNor.COM.FODM
 
     public class foSyncItem : IfoSyncItem
     {
-        internal foSyncItem(FODM_SyncCategories category, string appKey, string foddKey, string scope)
+        internal foSyncItem(FODM_SyncCategories category, string appKey, string foddKey)
         {
-            Category = category; AppKey = appKey; FODDKey = foddKey; Scope = scope;
+            Category = category; AppKey = appKey; FODDKey = foddKey;
         }
         public FODM_SyncCategories Category { get; private set; }
         public string AppKey { get; private set; }
         public string FODDKey { get; private set; }
-        public string Scope { get; private set; }
     }
 }
