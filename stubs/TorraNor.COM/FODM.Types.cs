@@ -7,6 +7,7 @@ using TorraNor.COM.UOM;
 
 namespace TorraNor.COM.FODM
 {
+    [Flags]
     public enum FODM_DataFilters
     {
         foeDataFilterPoint = 1, foeDataFilterSummaries = 2, foeDataFilterRegions = 4, foeDataFilterCompatible = 8
