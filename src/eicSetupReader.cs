@@ -105,6 +105,8 @@ namespace TorraNor.FODDs.eicSub2404
 
             foreach (IfoFile iFile in files)
             {
+                if (!iFile.Selected)
+                    continue;
                 loadedCount++;
                 if (callback != null)
                     callback.Progress(loadedCount * 100);

@@ -85,7 +85,7 @@ namespace eicSub2404.Tests
         }
 
         [Fact]
-        public void SetupReadFailsWithoutTheFileOrOnADuplicateFertilizerType()
+        public void SetupReadFailsWithoutASelectedFileOrOnADuplicateFertilizerType()
         {
             string card = TestSupport.CopyCard("card1");
             eicSetupReader reader = Reader();
@@ -93,6 +93,12 @@ namespace eicSub2404.Tests
             Assert.False(reader.ValidateFolder(device, Path.Combine(card, "RCD"), new foCallBack()));
             Assert.Empty(device.Device.Files);
             Assert.Null(reader.ReadSetupFile(Path.Combine(card, "missing.fds")));
+
+            Assert.True(reader.ValidateFolder(device, card, null));
+            foreach (IfoFile file in device.Device.Files) file.Selected = false;
+            foSummaryLoader unread = new foSummaryLoader();
+            Assert.False(reader.ReadFiles(unread, device.Device.Files, null));
+            Assert.Equal(0, unread.Summary.Domains.Count);
 
             string setup = Path.Combine(card, "RCD", "setup.fds");
             string type = "<FertilizerType erid=\"fa000000-0000-0000-0000-000000000001\" name=\"Nitrogen\" />";
