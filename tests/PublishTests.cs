@@ -111,6 +111,10 @@ namespace eicSub2404.Tests
                 width / 2, height / 2, -93.5, 42.11);
             IfoRxValue rate = rx.CreateValue("Rate", uan.Name, FODM_RxTypes.FODM_RX_PRODUCT, uan.Key, 2, uan.AppUOM.Unit, 0, 0,
                 FODM_CellValueMethods.CVM_Nearest, true);
+            // and a variety locator: cell number 1 stands for the variety X100
+            foRxValue variety = (foRxValue)rx.CreateValue("Variety", "Variety", FODM_RxTypes.RT_Nominal, "", 0, 0, 0, 0,
+                FODM_CellValueMethods.CVM_Nearest, true);
+            variety.AddIndex(1, "a1000000-0000-0000-0000-000000000001");
             rx.Initialize();
             double[] rates = { 100, 0, 140, 100.5 };
             for (int cell = 0; cell < rates.Length; cell++)
@@ -119,6 +123,7 @@ namespace eicSub2404.Tests
                 rx.Edit();
                 rx.IsOutOfField = rates[cell] == 0;
                 rate.Value = rates[cell];
+                variety.Value = 1;
                 rx.Update();
             }
             string card = NewCard();
@@ -129,7 +134,10 @@ namespace eicSub2404.Tests
             eicRxReader layer = null;
             foreach (eicRxReader one in reader.RxReaders) layer = one;
             // the rate table is per acre in the product's own unit (litres per hectare gives litres per acre)
-            Assert.Contains("sourceUOM=\"l1ac-1\"", File.ReadAllText(layer.Folder.Replace('\\', '/') + "/ExportOnly.SpatialCatalog"));
+            string catalog = File.ReadAllText(layer.Folder.Replace('\\', '/') + "/ExportOnly.SpatialCatalog");
+            Assert.Contains("sourceUOM=\"l1ac-1\"", catalog);
+            Assert.Contains("<CropInputAlias encodedValue=\"1\" cropInputRef=\"a1000000-0000-0000-0000-000000000001\" />", catalog);
+            Assert.Equal(new byte[] { 1, 255, 1, 1 }, File.ReadAllBytes(layer.Folder.Replace('\\', '/') + "/VarietyLocator.fdData").Skip(80));
             Assert.True(layer.ConvertToShapefile(card + "\\Shapes", "one"));
 
             foreach (string shapefile in new[] { layer.FullPath + ".shp", card + "/Shapes/one.shp" })

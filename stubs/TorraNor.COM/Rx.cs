@@ -165,6 +165,9 @@ namespace TorraNor.COM.FODM
         public double OutOfFieldValue { get; private set; }
         public IfoList<IfoValue> Indices { get { return _indices; } }
 
+        // A nominal value's lookup, as the host hands it in: the cell number index stands for value (e.g. a product key).
+        public IfoValue AddIndex(int index, string value) { return _indices.Add(index.ToString(), new foValue(index, value)); }
+
         // The value at the surface's current cell.
         public double Value
         {
@@ -177,6 +180,13 @@ namespace TorraNor.COM.FODM
             _cells = new double[count];
             for (int i = 0; i < count; i++) _cells[i] = DefaultValue;
         }
+    }
+
+    public class foValue : IfoValue
+    {
+        internal foValue(int index, string value) { Index = index; Value = value; }
+        public int Index { get; private set; }
+        public string Value { get; private set; }
     }
 
     // A polygon prescription: records of a polygon (WKT, degrees) with one number per value, in the order the
