@@ -62,11 +62,6 @@ namespace eicSub2404.Tests
             return publisher.ResultXML;
         }
 
-        static string NewCard()
-        {
-            return Path.Combine(Path.GetTempPath(), "eicSub2404-" + Guid.NewGuid().ToString("N"));
-        }
-
         static string[] List<T>(IEnumerable<T> items, Func<T, object> text)
         {
             return items.Select(i => Convert.ToString(text(i))).ToArray();
@@ -76,7 +71,7 @@ namespace eicSub2404.Tests
         public void SetupPublishedToACardReadsBackTheSame()
         {
             IfoSummary3 a = ReadSetup(TestSupport.CopyCard("card1"));
-            string card = NewCard();
+            string card = TestSupport.NewFolder();
             string result = Publish(a, card);
             Assert.Contains("2 fields were written to the card", result);
             Assert.Contains("3 varieties were written to the card", result);
@@ -126,7 +121,7 @@ namespace eicSub2404.Tests
                 variety.Value = 1;
                 rx.Update();
             }
-            string card = NewCard();
+            string card = TestSupport.NewFolder();
             Publish(summary, card);
             eicSetupReader reader = new eicSetupReader();
             reader.ReadSetupFile(card + "\\RCD\\setup.fds");
@@ -160,7 +155,7 @@ namespace eicSub2404.Tests
             zones.CreateValue("N", "UAN 28", FODM_RxTypes.FODM_RX_PRODUCT, "fb000000-0000-0000-0000-000000000001", MPS_UOM_Units.MPS_UOM_gal, 0, 0);
             zones.AddRecord("POLYGON((-93.5 42.1,-93.495 42.1,-93.495 42.11,-93.5 42.11,-93.5 42.1))", 50);
             ((foRxs)summary.Rxs).Add(zones.Key, zones);
-            string card = NewCard();
+            string card = TestSupport.NewFolder();
             Assert.Contains("Prescription exported successfully", Publish(summary, card));
 
             eicSetupReader reader = new eicSetupReader();
@@ -202,7 +197,7 @@ namespace eicSub2404.Tests
                 mix.MixElements.Carrier = mix.MixElements.Create(water, units.GetUOMValue3(MPS_UOM_Units.MPS_UOM_gal, 18));
                 mix.MixElements.Create(part, units.GetUOMValue3(MPS_UOM_Units.MPS_UOM_gal, 2));
             }
-            string card = NewCard();
+            string card = TestSupport.NewFolder();
             string result = Publish(loader.Summary, card);
 
             Assert.Contains("Farm without client", result);
@@ -219,13 +214,6 @@ namespace eicSub2404.Tests
             Assert.Equal(herbicide.GUID, (string)goodMix.Element(ns + "ProductMixComponent").Attribute("productRef"));
         }
 
-        static string[] Items(string card, string field)
-        {
-            XNamespace ns = "urn:schemas-johndeere-com:RCD:SpatialCatalog:FieldImportExport";
-            return XDocument.Load(card + "/RCD/" + field + "/ImportExport.SpatialCatalog").Root.Element(ns + "SpatialItems").Elements()
-                .Select(e => (string)e.Attribute("name")).ToArray();
-        }
-
         [Fact]
         public void PublishKeepsTheCardsGuidanceLinesWhenAskedTo()
         {
@@ -233,19 +221,19 @@ namespace eicSub2404.Tests
             string card = TestSupport.CopyCard("card1");
             IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
             Assert.DoesNotContain("<Error>", Publish(summary, card));
-            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot", "Boundary" }, Items(card, "e1000000-0000-0000-0000-000000000001"));
-            Assert.Equal(new[] { "Old AB", "Boundary" }, Items(card, "e1000000-0000-0000-0000-000000000002"));
+            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot", "Boundary" }, TestSupport.CatalogItemNames(card + "/RCD/e1000000-0000-0000-0000-000000000001"));
+            Assert.Equal(new[] { "Old AB", "Boundary" }, TestSupport.CatalogItemNames(card + "/RCD/e1000000-0000-0000-0000-000000000002"));
             Assert.True(File.Exists(card + "/RCD/e1000000-0000-0000-0000-000000000001/Curve1.fdShape"));
 
             Publish(summary, card, "False");
-            Assert.Equal(new[] { "Boundary" }, Items(card, "e1000000-0000-0000-0000-000000000001"));
+            Assert.Equal(new[] { "Boundary" }, TestSupport.CatalogItemNames(card + "/RCD/e1000000-0000-0000-0000-000000000001"));
         }
 
         [Fact]
         public void UnknownFirmwareMakesPublishThrowAndIsKeptInTheSettings()
         {
             string card = TestSupport.CopyCard("card1");
-            IfoPublisher publisher = Publisher(NewCard());
+            IfoPublisher publisher = Publisher(TestSupport.NewFolder());
             publisher.Properties["Firmware"].Value = "GS2 4.0";
             Assert.Throws<Exception>(() => publisher.Publish(ReadSetup(card), FODM_PublishMasks.fpmRx, 0));
             Assert.Equal("GS2 4.0", Publisher(card).Properties["Firmware"].Value);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Xml;
 using TorraNor.COM.FODM;
 using TorraNor.COM.UOM;
 using TorraNor.FODDs.eicSub2404;
@@ -118,7 +117,7 @@ namespace eicSub2404.Tests
             Assert.True(reader.GuidanceLinesExist(from) && reader.MapExists(to));
             Assert.True(reader.CopyGuidanceLines(from, to));
 
-            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot", "Old AB" }, Items(to).Select(n => n.Attributes["name"].Value));
+            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot", "Old AB" }, TestSupport.CatalogItemNames(to));
             Assert.Equal(File.ReadAllText(Path.Combine(from, "Curve1.fdShape")), File.ReadAllText(Path.Combine(to, "Curve1.fdShape")));
         }
 
@@ -144,14 +143,7 @@ namespace eicSub2404.Tests
             TestSupport.CopyFolder(to, other);
             Assert.True(reader.CopyGuidanceLines(from, other));
             Assert.False(File.Exists(Path.Combine(card, "other", "outside.fdShape")));
-            Assert.Equal(4, Items(other).Count());
-        }
-
-        static XmlNode[] Items(string fieldFolder)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.Load(Path.Combine(fieldFolder, "ImportExport.SpatialCatalog"));
-            return doc.DocumentElement.FirstChild.ChildNodes.Cast<XmlNode>().ToArray();
+            Assert.Equal(4, TestSupport.CatalogItemNames(other).Length);
         }
     }
 }

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace eicSub2404.Tests
 {
-    /// <summary>Copies a card folder from tests/data to a fresh temporary folder.</summary>
+    /// <summary>Card folders: copies of tests/data in fresh temporary folders, and what their field catalogs hold.</summary>
     internal static class TestSupport
     {
         public static string DataFolder
@@ -14,11 +16,25 @@ namespace eicSub2404.Tests
             get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"); }
         }
 
+        // A new folder name under the temporary folder (not created).
+        public static string NewFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "eicSub2404-" + Guid.NewGuid().ToString("N"));
+        }
+
         public static string CopyCard(string name)
         {
-            string target = Path.Combine(Path.GetTempPath(), "eicSub2404-" + Guid.NewGuid().ToString("N"));
+            string target = NewFolder();
             CopyFolder(Path.Combine(DataFolder, name), target);
             return target;
+        }
+
+        // The names of the items in a field folder's ImportExport.SpatialCatalog, in order.
+        public static string[] CatalogItemNames(string fieldFolder)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(Path.Combine(fieldFolder, "ImportExport.SpatialCatalog"));
+            return doc.DocumentElement.FirstChild.ChildNodes.Cast<XmlElement>().Select(e => e.GetAttribute("name")).ToArray();
         }
 
         public static void CopyFolder(string from, string to)
