@@ -68,7 +68,8 @@ namespace Host
         static string[] BrandSourceNodes(string fdl)
         {
             XmlDocument doc = new XmlDocument();
-            doc.Load(fdl);
+            try { doc.Load(fdl); }
+            catch (XmlException ex) { return new[] { "unreadable: " + ex.Message }; }
             return doc.GetElementsByTagName("Brand", "*").Cast<XmlElement>().Select(b => "Brand '" + b.GetAttribute("name") + "' sourceNode "
                 + (b.HasAttribute("sourceNode") ? b.GetAttribute("sourceNode") : "(none)")).ToArray();
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using NetTopologySuite.Features;
 using NetTopologySuite.IO.Esri;
 using TorraNor.COM.FODM;
+using TorraNor.COM.UOM;
 using TorraNor.FODDs.eicSub2404;
 
 namespace Host
@@ -23,14 +24,21 @@ namespace Host
                 Console.Error.WriteLine("No setup read from {0}", fromCard);
                 return 1;
             }
-            if (gridCsv != null) AddGrid(summary, gridCsv);
+            if (gridCsv != null && !AddGrid(summary, gridCsv)) return 1;
 
             eicDescriptions descriptions = (eicDescriptions)Common.CreateObject("eicSub2404.eicDescriptions");
             IfoPublisher publisher = descriptions.InstantiatePublisher("GS2Publisher");
             publisher.OutputPath = toCard;
             publisher.CallBack = new foCallBack();
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
-            bool published = publisher.Publish(summary, FODM_PublishMasks.fpmRx, 0);
+            bool published;
+            try { published = publisher.Publish(summary, FODM_PublishMasks.fpmRx, 0); }
+            catch (Exception ex)
+            {
+                // The host reports an error the plug-in raises (such as an unknown Firmware setting) as a message.
+                Console.Error.WriteLine(ex.InnerException == null ? ex.Message : ex.Message + ": " + ex.InnerException.Message);
+                return 1;
+            }
             Console.WriteLine(publisher.ResultXML);
             Console.WriteLine("Published: {0}; files written:", published);
             foreach (string file in Directory.GetFiles(toCard, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
@@ -42,21 +50,30 @@ namespace Host
         /// <summary>
         /// Adds to the summary the grid prescription a CSV file describes. First line: field, product (each by key or
         /// name), then the grid's west, south, east and north edges in degrees. Each further line is one row of cells,
-        /// north row first, west to east: a rate, or nothing for a cell out of field.
+        /// north row first, west to east: a rate per acre in the product's unit, or nothing for a cell out of field.
+        /// Returns false, having said so, when the setup holds no such field or product.
         /// </summary>
-        static void AddGrid(IfoSummary3 summary, string csv)
+        static bool AddGrid(IfoSummary3 summary, string csv)
         {
             string[][] lines = File.ReadAllLines(csv).Where(l => l.Trim().Length > 0).Select(l => l.Split(',').Select(t => t.Trim()).ToArray()).ToArray();
             string[] head = lines[0];
-            IfoDomain field = summary.Domains.First(d => d.Key == head[0] || d.Name == head[0]);
-            IfoProduct product = summary.Products.First(p => p.Key == head[1] || p.Name == head[1]);
+            IfoDomain field = summary.Domains.FirstOrDefault(d => d.Key == head[0] || d.Name == head[0]);
+            IfoProduct product = summary.Products.FirstOrDefault(p => p.Key == head[1] || p.Name == head[1]);
+            if (field == null || product == null)
+            {
+                Console.Error.WriteLine("{0} '{1}' is not in the setup; nothing published", field == null ? "Field" : "Product", head[field == null ? 0 : 1]);
+                return false;
+            }
             double west = Number(head[2]), south = Number(head[3]), east = Number(head[4]), north = Number(head[5]);
             int columns = lines[1].Length, rows = lines.Length - 1;
             double width = 0, height = 0;
             new foFactory().ProjectLLtoXY(west, north, east, south, ref width, ref height);
             IfoRxSurface rx = summary.Rxs.CreateRxSurface("Rx:" + product.Key, product.Name, field.Key, "", columns, rows,
                 width / columns, height / rows, west, north);
-            IfoRxValue rate = rx.CreateValue("Rate", product.Name, FODM_RxTypes.FODM_RX_PRODUCT, product.Key, 2, product.AppUOM.Unit, 0, 0,
+            // The publisher labels the rates per acre in the product's own unit ("l1ac-1" for a product in l/ha).
+            ImpsUOMFactory units = (ImpsUOMFactory)Common.CreateObject("mpsUOMEngine.mpsUOMFactory");
+            MPS_UOM_Units perAcre = units.DeereUOMToTorraNor(units.TorraNorToDeereUOM(product.AppUOM.Numerator) + "1ac-1");
+            IfoRxValue rate = rx.CreateValue("Rate", product.Name, FODM_RxTypes.FODM_RX_PRODUCT, product.Key, 2, perAcre, 0, 0,
                 FODM_CellValueMethods.CVM_Nearest, true);
             rx.Initialize();
             for (int y = 0; y < rows; y++)
@@ -67,8 +84,9 @@ namespace Host
                     rx.IsOutOfField = cell.Length == 0;
                     if (cell.Length > 0) rate.Value = Number(cell);
                 }
-            Console.WriteLine("Grid: {0} x {1} cells of {2:0.#} x {3:0.#} m, {4} on field {5}", columns, rows, width / columns, height / rows,
-                product.Name, field.Name);
+            Console.WriteLine("Grid: {0} x {1} cells of {2:0.#} x {3:0.#} m, {4} on field {5}, rates in {6}", columns, rows, width / columns, height / rows,
+                product.Name, field.Name, units.TorraNorToDeereUOM(perAcre));
+            return true;
         }
 
         static double Number(string text) { return double.Parse(text, CultureInfo.InvariantCulture); }
