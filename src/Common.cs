@@ -132,7 +132,7 @@ namespace TorraNor.FODDs.eicSub2404
             IFormatProvider formatProvider = NumberFormatInfo.InvariantInfo;
             Object result = null;
             XmlNode node = XML_SearchForChild(tag, xmlNode);
-            if (node != null)
+            if (node != null && node.FirstChild != null)
             {
                 // When the first child has child nodes of its own, InnerXml keeps their markup;
                 // otherwise only the text is taken.
@@ -178,8 +178,8 @@ namespace TorraNor.FODDs.eicSub2404
             }
             else
             {
-                // If no matching child exists, the caller's default is returned as given,
-                // unconverted.
+                // If no matching child exists, or it is empty, the caller's default is returned
+                // as given, unconverted.
                 return defaultValue;
             }
         }
@@ -212,7 +212,8 @@ namespace TorraNor.FODDs.eicSub2404
             {
                 // The attribute's value is read through its text child node.
                 resultValue = attr.FirstChild.Value;
-                switch (defaultValue.GetType().FullName)
+                // As in the element reader, a null default returns the raw string.
+                switch (defaultValue == null ? "" : defaultValue.GetType().FullName)
                 {
                     case "System.String":
                         resultValue = Convert.ToString(resultValue);
@@ -307,6 +308,7 @@ namespace TorraNor.FODDs.eicSub2404
                                             // The Field element under the same Setup is the source
                                             // of the value copied to the Brand.
                                             XmlNode fieldNode = setupNode.SelectSingleNode("rcdsetup:Field", nsMgr);
+                                            if (fieldNode == null) continue;
                                             foreach (XmlAttribute attr in fieldNode.Attributes)
                                             {
                                                 if (attr.LocalName.Equals("sourceNode"))

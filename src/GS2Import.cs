@@ -86,9 +86,16 @@ namespace TorraNor.FODDs.eicSub2404
                 xPath = "/SpatialCatalog/SpatialItems/ABLine | /rcdscfldie:SpatialCatalog/SpatialItems/rcdscfldie:ABLine | /rcdscfldie:SpatialCatalog/SpatialItems/ABLine | /SpatialCatalog/SpatialItems/rcdscbase:ABLine | /SpatialCatalog/SpatialItems/CurvedTrackLine | /SpatialCatalog/SpatialItems/CircleTrack";
 
                 // Paths with the "rcdscfldie" or "rcdscbase" prefix resolve only if the root
-                // declares those prefixes; if it declares neither, this call throws and the
-                // exception reaches the caller.
-                lineNodes = doc.SelectNodes(xPath, nsMgr);
+                // declares those prefixes; if it does not, this call throws and the catch queries
+                // the un-prefixed paths alone.
+                try
+                {
+                    lineNodes = doc.SelectNodes(xPath, nsMgr);
+                }
+                catch
+                {
+                    lineNodes = doc.SelectNodes("/SpatialCatalog/SpatialItems/ABLine | /SpatialCatalog/SpatialItems/CurvedTrackLine | /SpatialCatalog/SpatialItems/CircleTrack");
+                }
             }
 
             return lineNodes;
@@ -111,8 +118,16 @@ namespace TorraNor.FODDs.eicSub2404
             }
             catch
             {
-                // With namespaces
-                masterNode = doc.SelectSingleNode("/rcdscfldie:SpatialCatalog/SpatialItems", nsMgr);
+                // With namespaces; a root that declares no "rcdscfldie" prefix makes this throw,
+                // and the un-prefixed path is queried.
+                try
+                {
+                    masterNode = doc.SelectSingleNode("/rcdscfldie:SpatialCatalog/SpatialItems", nsMgr);
+                }
+                catch
+                {
+                    masterNode = doc.SelectSingleNode("/SpatialCatalog/SpatialItems");
+                }
             }   
 
             XmlNode prev = null;

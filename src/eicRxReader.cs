@@ -88,6 +88,7 @@ namespace TorraNor.FODDs.eicSub2404
         }
         internal bool ConvertToShapefileWithProgress(string targetFolder, string targetFilename, IfoCallBack callback, double readerCount)
         { 
+            BinaryReader cellReader = null;
             try
             {
                 IfoSummary3 summary = (IfoSummary3)Common.CreateObject("FODM.foSummary");
@@ -96,7 +97,7 @@ namespace TorraNor.FODDs.eicSub2404
                 FileStream dataFile = new FileStream( FullPath + ".fdShape", FileMode.Open);
                 // After 32 skipped bytes, the header holds two Int32 counts and four doubles (40
                 // bytes), read little-endian.
-                BinaryReader cellReader = new BinaryReader(dataFile);
+                cellReader = new BinaryReader(dataFile);
 
                 //Skip Headers
                 cellReader.ReadBytes(32);
@@ -175,6 +176,11 @@ namespace TorraNor.FODDs.eicSub2404
                 Debug.WriteLine(e.Message + "\r" + targetFolder + "\\" + targetFilename + "\r" + e.StackTrace);
                 // Any failure, including errors from the GIS objects, ends up here as false.
                 return false;
+            }
+            finally
+            {
+                // A read that throws leaves its file open; it is closed here.
+                if (cellReader != null) cellReader.Close();
             }
         }
         #endregion

@@ -77,12 +77,11 @@ namespace TorraNor.FODDs.eicSub2404
             // When the folder has no catalog, nothing is added and 0 is returned.
             if (File.Exists(filename))
             {
-                StreamReader reader = new StreamReader(filename);
                 XmlDocument catalogDocument = new XmlDocument();
                 // With no resolver, DTDs and external entities in the catalog are not fetched.
                 catalogDocument.XmlResolver = null;
-                catalogDocument.Load(reader);
-                reader.Close();
+                using (StreamReader reader = new StreamReader(filename))
+                    catalogDocument.Load(reader);
                 XmlNodeList prescriptions = catalogDocument.GetElementsByTagName("PrescriptionLayer");
 
                 foreach (XmlNode prescription in prescriptions)

@@ -150,13 +150,12 @@ namespace TorraNor.FODDs.eicSub2404
             {
                 try
                 {
-                    System.IO.StreamReader sr = new System.IO.StreamReader(filename);
                     XmlDocument xmlDoc = new XmlDocument();
                     // With no resolver, no external DTDs or entities are fetched while the export
                     // loads.
                     xmlDoc.XmlResolver = null;
-                    xmlDoc.Load(sr);
-                    sr.Close();
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(filename))
+                        xmlDoc.Load(sr);
                     _nsm = BuildNameSpaceManager(xmlDoc);
                     ReadCrops(loader, xmlDoc);
                     // Farms name their client through clientRef and fields name their farm through
@@ -392,13 +391,13 @@ namespace TorraNor.FODDs.eicSub2404
                                     wkt.Append(separator);
                                     // Source values are used, so coordinates come out in whatever
                                     // units the file stores.
-                                    wkt.Append(iPoint.X.SourceValue);
+                                    wkt.Append(iPoint.X.SourceValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     wkt.Append(" ");
-                                    wkt.Append(iPoint.Y.SourceValue);
+                                    wkt.Append(iPoint.Y.SourceValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
                                     separator = ",";
                                 }
+                                wkt.Append(")");
                             }
-                            wkt.Append(")");
                         }
                         wkt.Append(")");
                         return wkt.ToString();
@@ -425,11 +424,10 @@ namespace TorraNor.FODDs.eicSub2404
             string scFilename = System.IO.Directory.GetParent(filename).ToString() + @"\" + erid.ToString() + @"\ImportExport.SpatialCatalog";
             if (System.IO.File.Exists(scFilename))
             {
-                System.IO.StreamReader sr = new System.IO.StreamReader(scFilename);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load(sr);
-                sr.Close();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(scFilename))
+                    xmlDoc.Load(sr);
                 XmlNodeList boundaries = xmlDoc.GetElementsByTagName("Boundary");
                 if (boundaries.Count > 0)
                 {
@@ -452,11 +450,10 @@ namespace TorraNor.FODDs.eicSub2404
         private FieldImportExportCatalog ReadCatalog(System.Guid erid, string filename)
         {
             string scFilename = System.IO.Directory.GetParent(filename).ToString() + @"\" + erid.ToString() + @"\ImportExport.SpatialCatalog";
-            System.IO.StreamReader sr = new System.IO.StreamReader(scFilename);
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            xmlDoc.Load(sr);
-            sr.Close();
+            using (System.IO.StreamReader sr = new System.IO.StreamReader(scFilename))
+                xmlDoc.Load(sr);
 
             FieldImportExportCatalog catalog = new FieldImportExportCatalog(erid);
             try

@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using TorraNor.COM.FODM;
 using TorraNor.COM.UOM;
 using TorraNor.FODDs.eicSub2404;
@@ -84,6 +86,21 @@ namespace eicSub2404.Tests
         }
 
         [Fact]
+        public void BoundaryWktClosesEachRingAndWritesInvariantNumbers()
+        {
+            string card = TestSupport.CopyCard("card1");
+            File.AppendAllText(Path.Combine(card, "RCD", Field1, "boundary.fdBoundary"), "part\n-93.498 42.102\n-93.495 42.102\n-93.495 42.105\n-93.498 42.102\n");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                IfoSummary3 s = Reader().ReadSetupFile(Path.Combine(card, "RCD", "setup.fds"));
+                Assert.Equal("POLYGON((-93.5 42.1,-93.49 42.1,-93.49 42.11,-93.5 42.11,-93.5 42.1),(-93.498 42.102,-93.495 42.102,-93.495 42.105,-93.498 42.102))", s.Domains[Field1].BoundaryWKT);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void SetupReadFailsWithoutASelectedFileOrOnADuplicateFertilizerType()
         {
             string card = TestSupport.CopyCard("card1");
@@ -106,6 +123,26 @@ namespace eicSub2404.Tests
             Assert.False(reader.ReadSetupIntoLoader(loader, setup));
             Assert.Equal(2, loader.Summary.Machines.Count);
             Assert.Null(loader.Summary.Products["fb000000-0000-0000-0000-000000000001"]);
+        }
+
+        [Fact]
+        public void GuidanceLinesAreReadAndWrittenInACatalogWithoutNamespaces()
+        {
+            string rcd = Path.Combine(TestSupport.CopyCard("card1"), "RCD");
+            string from = Path.Combine(rcd, Field1), to = Path.Combine(rcd, Field2);
+            File.WriteAllText(Path.Combine(to, "ImportExport.SpatialCatalog"), "<SpatialCatalog><SpatialItems><ABLine name=\"Old AB\" /></SpatialItems></SpatialCatalog>");
+            eicSetupReader reader = Reader();
+            Assert.True(reader.GuidanceLinesExist(to));
+            Assert.True(reader.CopyGuidanceLines(from, to));
+            Assert.Equal(new[] { "East AB", "Creek Curve", "Pivot", "Old AB" }, TestSupport.CatalogItemNames(to));
+        }
+
+        [Fact]
+        public void AnEmptyElementReadsAsTheDefault()
+        {
+            XmlDocument crop = new XmlDocument();
+            crop.LoadXml("<Crop><Weight /></Crop>");
+            Assert.Equal(56.0, Common.XML_ValueFromElement("Weight", crop.DocumentElement, 56.0));
         }
 
         [Fact]
