@@ -143,6 +143,8 @@ namespace TorraNor.FODDs.eicSub2404
                             Debug.WriteLine(operation.OperationClass.ToString());
                         }
                         long recordCount = 0;
+                        // The points read so far, counted across the blocks like recordCount.
+                        long n = 0;
                         foreach (RCDLogBlock logBlock in rcdRoot.RCDLogFile.LogBlocks)
                         {
                             recordCount += logBlock.ConfigBlock.LogTaskRegion.SpatialLayer.ShapeCount;
@@ -164,7 +166,7 @@ namespace TorraNor.FODDs.eicSub2404
                             }
                             if (!bHarvest)
                             {
-                                ret = ReadAsApplied(callback, fileIdx, recordCount, loader, logBlock);
+                                ret = ReadAsApplied(callback, fileIdx, recordCount, loader, logBlock, ref n);
                             }
                             if (!ret)
                             {
@@ -184,14 +186,13 @@ namespace TorraNor.FODDs.eicSub2404
             return ret;
         }
         //--------------------------------------------------------------------------------------------------------
-        private bool ReadAsApplied(IfoCallBack callback, int fileIdx, long recordCount, IfoSummaryLoader3 loader, RCDLogBlock logBlock)
+        private bool ReadAsApplied(IfoCallBack callback, int fileIdx, long recordCount, IfoSummaryLoader3 loader, RCDLogBlock logBlock, ref long n)
         {
             bool ret = true;
             FODM_MappableStates mappableStates = FODM_MappableStates.FODM_MS_On;
             bool rowsOn = true;
             double utc = 0.0, latitude = 0.0, longitude = 0.0;
             short heading = 0;
-            long n = 0;
 
             ImpsUOMValue uomSpeed = _UOMFactory.GetUOMValue(MPS_UOM_Units.MPS_UOM_km, MPS_UOM_Units.MPS_UOM_NONE);
             ImpsUOMValue uomWidth = _UOMFactory.GetUOMValue(MPS_UOM_Units.MPS_UOM_ft, MPS_UOM_Units.MPS_UOM_NONE);

@@ -82,7 +82,7 @@ namespace TorraNor.FODDs.eicSub2404
 
         /// <summary>
         /// Adds each stream that RCDAppFile reports as valid. Unlike the cotton import, one bad
-        /// stream ends the loop, and any failure is only logged. It always returns true.
+        /// stream ends the loop. Any failure is logged and returns false.
         /// </summary>
         public bool ValidateFolder(IfoDeviceLoader loader, string folder, IfoCallBack callback)
         {
@@ -104,6 +104,7 @@ namespace TorraNor.FODDs.eicSub2404
             catch (System.Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                return false;
             }
 
             return true;

@@ -132,6 +132,8 @@ namespace TorraNor.FODDs.eicSub2404
 
                         // Total shape count over all blocks, used as the denominator for progress.
                         long recordCount = 0;
+                        // The points read so far, counted across the blocks like recordCount.
+                        long update = 0;
 
                         foreach (RCDLogBlock logBlock in rcdModel.RCDLogFile.LogBlocks)
                         {
@@ -159,7 +161,7 @@ namespace TorraNor.FODDs.eicSub2404
                             if (ContainsHarvest)
                             {
 
-                                ok = ReadHarvest(callback, fileIdx, recordCount, loader, logBlock, regionKeys);
+                                ok = ReadHarvest(callback, fileIdx, recordCount, loader, logBlock, regionKeys, ref update);
                             }
 
 
@@ -180,7 +182,7 @@ namespace TorraNor.FODDs.eicSub2404
             return ok;
         }
 
-        private Boolean ReadHarvest(IfoCallBack callback, int fileIdx, long recordCount, IfoSummaryLoader3 loader, RCDLogBlock logBlock, SortedList regionKeys)
+        private Boolean ReadHarvest(IfoCallBack callback, int fileIdx, long recordCount, IfoSummaryLoader3 loader, RCDLogBlock logBlock, SortedList regionKeys, ref long update)
         {
             bool ok = true;
             FODM_MappableStates state = FODM_MappableStates.MPS_Mappable_Valid;
@@ -189,7 +191,6 @@ namespace TorraNor.FODDs.eicSub2404
             double easting = 0;
             double northing = 0;
             short heading = 0;
-            long update = 0;
 
 
             ImpsUOMValue seconds_uv = _UOMFactory.GetUOMValue(MPS_UOM_Units.MPS_UOM_Seconds, MPS_UOM_Units.MPS_UOM_Unitless);
@@ -272,7 +273,7 @@ namespace TorraNor.FODDs.eicSub2404
                                 MPS_UOM_Units.MPS_UOM_boll, // unit of measure for commodity, in this case cotton boll
                                 _UOMFactory.Convert(crop.CropWeight.SourceValue, _UOMFactory.GetUOM(_UOMFactory.DeereUOMToTorraNor(crop.CropWeight.SourceUnitOfMeasure.DomainID), 0),
                                 _UOMFactory.GetUOM(MPS_UOM_Units.MPS_UOM_Weight, MPS_UOM_Units.MPS_UOM_boll)),
-                                crop.StandardPayableMoisture.SourceValue,
+                                crop.StandardPayableMoisture == null ? 1 : crop.StandardPayableMoisture.SourceValue,
                                 false,
                                 false);
 
@@ -294,7 +295,7 @@ namespace TorraNor.FODDs.eicSub2404
 
                     foreach (Meter meter in logOperation.Meters)
                     {
-                        if (meter.MeasuredElement != null)
+                        if (meter.MeasuredElement != null && meter.MeasuredElement.VRColumn != null)
                         {
                             MeasuredElement me = (MeasuredElement)meter.MeasuredElement;
                             // Calibration and turnout come from the yield mass meter only; without
@@ -435,9 +436,9 @@ namespace TorraNor.FODDs.eicSub2404
                     if ((callback != null) && (update++ % 100 == 0))
                     {
                         // Integer arithmetic: with fileIdx 0, update 201 and recordCount 1000,
-                        // progress is 201*100/1000 = 20. recordCount is the total across all
-                        // blocks, so each block restarts near fileIdx rather than continuing; a
-                        // zero recordCount throws and ends reading through the catch.
+                        // progress is 201*100/1000 = 20. recordCount and update both count
+                        // across all blocks, so progress goes on from block to block; a zero
+                        // recordCount throws and ends reading through the catch.
                         double progress = (fileIdx + update * 100 / recordCount);
                         Debug.WriteLine("Progress: " + progress.ToString());
                         // A false return from the callback stops this loop and, through the

@@ -114,8 +114,8 @@ namespace TorraNor.FODDs.eicSub2404
 
         /// <summary>
         /// Points the provider at the chosen card folder, then adds one file per stream that
-        /// RCDCottonFile accepts as valid. It always returns true, even when the engine throws, so
-        /// an unreadable folder simply lists no files.
+        /// RCDCottonFile accepts as valid. It returns false when the engine throws, so an
+        /// unreadable folder is not taken for an empty one.
         /// </summary>
         public bool ValidateFolder(IfoDeviceLoader loader, string folder, IfoCallBack callback)
         {
@@ -147,6 +147,7 @@ namespace TorraNor.FODDs.eicSub2404
             catch (System.Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                return false;
             }
 
             return true;

@@ -172,6 +172,8 @@ namespace TorraNor.FODDs.eicSub2404
 
                         //Determine the record count for progress calculation
                         long recordCount = 0;
+                        // The points read so far, counted across the blocks like recordCount.
+                        Int64 recordNum = 0;
                         // This total is the denominator for progress and includes blocks that are
                         // not harvest blocks.
                         foreach (RCDLogBlock logBlock in rcdRoot.RCDLogFile.LogBlocks)
@@ -208,7 +210,7 @@ namespace TorraNor.FODDs.eicSub2404
                             {
                                 // resume is overwritten per block, and a cancel from one block
                                 // stops the remaining blocks.
-                                resume = ReadHarvest(callback, fileIdx, recordCount, loader, logBlock, regionKeys);
+                                resume = ReadHarvest(callback, fileIdx, recordCount, loader, logBlock, regionKeys, ref recordNum);
                             }
 
                             if (!resume)
@@ -228,7 +230,7 @@ namespace TorraNor.FODDs.eicSub2404
             return resume;
         }
 
-        private bool ReadHarvest(IfoCallBack callback, int fileIdx, long recordCount, IfoSummaryLoader3 loader, RCDLogBlock logBlock, System.Collections.SortedList regionKeys)
+        private bool ReadHarvest(IfoCallBack callback, int fileIdx, long recordCount, IfoSummaryLoader3 loader, RCDLogBlock logBlock, System.Collections.SortedList regionKeys, ref Int64 recordNum)
         {
             bool resume = true;
             FODM_MappableStates mappableStates = (FODM_MappableStates)(FODM_MappableStates.smsMappableState_OK);
@@ -238,7 +240,6 @@ namespace TorraNor.FODDs.eicSub2404
             double longitude = 0;
             double latitude = 0;
             double heading = 0;
-            Int64 recordNum = 0;
             ImpsUOMValue gridSize = _UOMFactory.GetUOMValue(MPS_UOM_Units.Time, MPS_UOM_Units.EnglishNone);
             ImpsUOMValue speed = _UOMFactory.GetUOMValue(MPS_UOM_Units.LinearVelocity, MPS_UOM_Units.EnglishNone);
             ImpsUOMValue travelUsed = _UOMFactory.GetUOMValue(MPS_UOM_Units.LinearVelocity, MPS_UOM_Units.EnglishNone);
@@ -314,10 +315,10 @@ namespace TorraNor.FODDs.eicSub2404
                         if (logProduct==null)
                         {
                             ImpsCommodityUOM sensorUOM = null;
-                            // With no crop weight, the commodity is mass to mass at 1 lb per lb,
-                            // and a missing payable moisture defaults to 1. Otherwise the crop
-                            // weight, converted to mass per alternate volume, sets the commodity
-                            // unit.
+                            // With no crop weight, the commodity is mass to mass at 1 lb per lb.
+                            // Otherwise the crop weight, converted to mass per alternate volume,
+                            // sets the commodity unit. Either way a missing payable moisture
+                            // defaults to 1.
                             if (logCommodity.CropWeight == null)
                                 sensorUOM = _UOMFactory.GetCommodityUOM(MPS_UOM_Units.CommodityMass, MPS_UOM_Units.CommodityMass, 
                                     _UOMFactory.Convert(1, _UOMFactory.GetUOM(_UOMFactory.DeereUOMToTorraNor("lb1lb-1"), MPS_UOM_Units.EnglishNone), _UOMFactory.GetUOM(MPS_UOM_Units.CommodityMass,MPS_UOM_Units.CommodityMass))
@@ -325,7 +326,7 @@ namespace TorraNor.FODDs.eicSub2404
                             else
                                 sensorUOM = _UOMFactory.GetCommodityUOM(MPS_UOM_Units.CommodityMass, MPS_UOM_Units.CommodityVolumeAlternate, 
                                     _UOMFactory.Convert(logCommodity.CropWeight.SourceValue, _UOMFactory.GetUOM(_UOMFactory.DeereUOMToTorraNor(logCommodity.CropWeight.SourceUnitOfMeasure.DomainID), MPS_UOM_Units.EnglishNone), _UOMFactory.GetUOM(MPS_UOM_Units.CommodityMass,MPS_UOM_Units.CommodityVolumeAlternate))
-                                    , logCommodity.StandardPayableMoisture.SourceValue, true, false);
+                                    , logCommodity.StandardPayableMoisture==null?1:logCommodity.StandardPayableMoisture.SourceValue, true, false);
 
                             logProduct = loader.AddProductEx("com" + logCommodity.Id.ToString(), logCommodity.Name, "", (ImpsUOM)sensorUOM, FODM_ProductTypes.smsProductType_Commodity, FODM_ProductForms.smsProductForm_ByBulk, null);
                         }
@@ -333,7 +334,7 @@ namespace TorraNor.FODDs.eicSub2404
 
                     foreach (Meter meter in lOper.Meters)
                     {
-                        if (meter.MeasuredElement != null)
+                        if (meter.MeasuredElement != null && meter.MeasuredElement.VRColumn != null)
                         {
                             MeasuredElement operMeasure = meter.MeasuredElement;
                             if (operMeasure.VRColumn.RepresentationDomainId == "vrYieldWetMass")

@@ -140,9 +140,10 @@ namespace TorraNor.FODDs.eicSub2404 {
         }
       } catch (System.Exception ex) {
         Debug.WriteLine(ex.Message);
+        return false;
       }
 
-      // This returns true even when no files were found or an exception was caught.
+      // This returns true even when no files were found; an exception returns false.
       return true;
     }
 

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -126,6 +128,28 @@ namespace eicSub2404.Tests
             // the second point lacks its yield value, the third has its section off
             Assert.Equal(new[] { FODM_MappableStates.MPS_Mappable_Valid, FODM_MappableStates.MPS_Mappable_FlgSensorNG, FODM_MappableStates.MPS_Mappable_NotWorked },
                 region.Sites.Select(x => x.State).ToArray());
+        }
+
+        [Fact]
+        public void HarvestReadsACropWithoutPayableMoistureAndAMeterWithoutAValueColumn()
+        {
+            string card = TestSupport.CopyCard("logs");
+            foreach (string log in new[] { "grain2.fdl", "cotton.fdl" })
+            {
+                string path = Path.Combine(card, "RCD", log);
+                string text = Regex.Replace(File.ReadAllText(path), " moisture=\"[^\"]*\"", "");
+                File.WriteAllText(path, text.Replace("</LogOperation>", "<Meter id=\"9\" sections=\"1\"><Measured rep=\"vrCropFlow\" name=\"Flow\" value=\"dtiFlowHigh\"/></Meter></LogOperation>"));
+            }
+            foreach (string key in new[] { "GS2GrainYield", "GS2CottonYield" })
+            {
+                IfoFODD fodd = Create(key);
+                foDeviceLoader device = new foDeviceLoader();
+                fodd.LoadDeviceProperties(device);
+                Assert.True(fodd.ValidateFolder(device, card, null));
+                foSummaryLoader loader = new foSummaryLoader();
+                Assert.True(fodd.ReadFiles(loader, device.Device.Files, null));
+                Assert.Equal(3, ((foRegion)loader.Summary.Regions[key == "GS2GrainYield" ? "4" : "5"]).Sites.Count);
+            }
         }
 
         [Theory]
