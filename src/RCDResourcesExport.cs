@@ -108,6 +108,7 @@ namespace TorraNor.FODDs.eicSub2404
             }
             catch (Exception)
             { //Failed to initialize eic
+                throw;
             }
         }
         public bool ExportBoundaries
@@ -135,8 +136,8 @@ namespace TorraNor.FODDs.eicSub2404
         }
 
         /// <summary>
-        /// This always returns true. Failures are reported only as an Error element in the
-        /// response.
+        /// A failure is reported as an Error element in the response, naming the step, and
+        /// returns false.
         /// </summary>
         public bool Export()
         {
@@ -184,7 +185,8 @@ namespace TorraNor.FODDs.eicSub2404
             catch (Exception eb)
             {
                 string where = "Export" + ctx;
-                _response.WriteElementString("Error", eb.StackTrace.ToString());
+                _response.WriteElementString("Error", where + ": " + eb.Message + "\n" + eb.StackTrace.ToString());
+                return false;
             }
             return true;
         }
@@ -2491,11 +2493,12 @@ namespace TorraNor.FODDs.eicSub2404
                         }
 
                         // The catalog is added to the export only when at least one layer was
-                        // built. A second prescription on the same field adds the same shared
-                        // catalog again.
+                        // built. A second prescription on the same field shares the catalog that
+                        // is already there.
                         if (numRateLayers > 0)
                         {
-                            _exportRoot.FieldExportCatalogs.Add(fieldCatalog);
+                            if (!_exportRoot.FieldExportCatalogs.Contains(fieldCatalog))
+                                _exportRoot.FieldExportCatalogs.Add(fieldCatalog);
                             returnValue = true;
                         }
                     }

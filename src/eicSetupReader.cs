@@ -352,8 +352,8 @@ namespace TorraNor.FODDs.eicSub2404
 
         /// <summary>
         /// Builds WKT from the field's boundary shape file. A single ring (0 0),(1 0),(1 1) gives
-        /// "POLYGON((0 0,1 0,1 1))". Coordinates are written with the current culture's number
-        /// format. Any failure returns an empty string.
+        /// "POLYGON((0 0,1 0,1 1))", and each further ring follows as ",(...)". Coordinates are
+        /// written in the invariant culture's number format. Any failure returns an empty string.
         /// </summary>
         internal static string ReadBoundary(System.Guid erid, string filename)
         {

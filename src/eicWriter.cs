@@ -150,8 +150,8 @@ namespace TorraNor.FODDs.eicSub2404
         }
 
         /// <summary>
-        /// Both shorter overloads ignore any mask and route through PublishResources, which
-        /// publishes with fpmALL and no flags.
+        /// Both shorter overloads publish with no flags: the first through PublishResources, with
+        /// fpmALL, the second with the mask it is given.
         /// </summary>
         public bool Publish(IfoSummary3 oSummary)
         {
@@ -160,7 +160,7 @@ namespace TorraNor.FODDs.eicSub2404
 
         public bool Publish(IfoSummary3 oSummary, FODM_PublishMasks eMask)
         {
-            return PublishResources(oSummary);
+            return Publish(oSummary, eMask, 0);
         }
 
         public bool Publish(IfoSummary3 oSummary, FODM_PublishMasks eMask, FODM_PublishFlags eFlags)

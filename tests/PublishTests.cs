@@ -230,13 +230,38 @@ namespace eicSub2404.Tests
         }
 
         [Fact]
-        public void UnknownFirmwareMakesPublishThrowAndIsKeptInTheSettings()
+        public void UnknownFirmwareOrAnOutputPathThatIsAFileMakesPublishThrow()
         {
             string card = TestSupport.CopyCard("card1");
             IfoPublisher publisher = Publisher(TestSupport.NewFolder());
             publisher.Properties["Firmware"].Value = "GS2 4.0";
             Assert.Throws<Exception>(() => publisher.Publish(ReadSetup(card), FODM_PublishMasks.fpmRx, 0));
             Assert.Equal("GS2 4.0", Publisher(card).Properties["Firmware"].Value);
+
+            // An output path that is a file: the publisher says why it cannot write there.
+            string file = TestSupport.NewFolder();
+            File.WriteAllText(file, "");
+            publisher = Publisher(file);
+            publisher.Properties["Firmware"].Value = "GS2 3.3";
+            Assert.IsType<IOException>(Assert.Throws<Exception>(() => publisher.Publish(ReadSetup(card), FODM_PublishMasks.fpmRx, 0)).InnerException);
+        }
+
+        [Fact]
+        public void AMaskWithoutPrescriptionsPublishesResourcesOnly()
+        {
+            IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
+            foRxPoly zones = new foRxPoly("Zones", "N zones", "e1000000-0000-0000-0000-000000000001");
+            zones.CreateValue("N", "UAN 28", FODM_RxTypes.FODM_RX_PRODUCT, "fb000000-0000-0000-0000-000000000001", MPS_UOM_Units.MPS_UOM_gal, 0, 0);
+            zones.AddRecord("POLYGON((-93.5 42.1,-93.495 42.1,-93.495 42.11,-93.5 42.11,-93.5 42.1))", 50);
+            ((foRxs)summary.Rxs).Add(zones.Key, zones);
+            string card = TestSupport.NewFolder();
+            eicWriter publisher = (eicWriter)Publisher(card);
+            Assert.True(publisher.Publish(summary, FODM_PublishMasks.fpmALL & ~FODM_PublishMasks.fpmRx));
+
+            Assert.DoesNotContain("Prescription", publisher.ResultXML);
+            Assert.False(File.Exists(card + "/RCD/e1000000-0000-0000-0000-000000000001/ExportOnly.SpatialCatalog"));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingsKey))
+                Assert.Null(key.GetValue("GridSize"));
         }
     }
 }

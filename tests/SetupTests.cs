@@ -138,6 +138,16 @@ namespace eicSub2404.Tests
         }
 
         [Fact]
+        public void APrescriptionCatalogThatFailsToLoadIsLeftFree()
+        {
+            string card = TestSupport.CopyCard("card1");
+            string catalog = Path.Combine(card, "RCD", Field1, "ExportOnly.SpatialCatalog");
+            File.WriteAllText(catalog, "not xml");
+            Assert.Null(Reader().ReadSetupFile(Path.Combine(card, "RCD", "setup.fds")));
+            File.WriteAllText(catalog, "");
+        }
+
+        [Fact]
         public void AnEmptyElementReadsAsTheDefault()
         {
             XmlDocument crop = new XmlDocument();

@@ -37,7 +37,7 @@ namespace JohnDeere.EquipmentInterface.RCD
             Xml(setupFile, w => WriteSetup(w, model.Setup ?? new Setup()));
             foreach (FieldImportExportCatalog c in model.FieldImportExportCatalogs)
                 WriteCatalog(Directory.CreateDirectory(Path.Combine(rcd, c.FieldRef.ToString())).FullName, c);
-            foreach (FieldExportCatalog c in model.FieldExportCatalogs.Distinct())
+            foreach (FieldExportCatalog c in model.FieldExportCatalogs)
                 WriteCatalog(Directory.CreateDirectory(Path.Combine(rcd, c.FieldRef.ToString())).FullName, c);
         }
 
