@@ -147,14 +147,21 @@ namespace eicSub2404.Tests
             }
         }
 
-        [Fact]
-        public void PolygonPrescriptionIsPublishedAsAGridOfTheGridSize()
+        // card1's setup with a polygon prescription of UAN 28 over the west half of its first field.
+        static IfoSummary3 SetupWithZones()
         {
             IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
             foRxPoly zones = new foRxPoly("Zones", "N zones", "e1000000-0000-0000-0000-000000000001");
             zones.CreateValue("N", "UAN 28", FODM_RxTypes.FODM_RX_PRODUCT, "fb000000-0000-0000-0000-000000000001", MPS_UOM_Units.MPS_UOM_gal, 0, 0);
             zones.AddRecord("POLYGON((-93.5 42.1,-93.495 42.1,-93.495 42.11,-93.5 42.11,-93.5 42.1))", 50);
             ((foRxs)summary.Rxs).Add(zones.Key, zones);
+            return summary;
+        }
+
+        [Fact]
+        public void PolygonPrescriptionIsPublishedAsAGridOfTheGridSize()
+        {
+            IfoSummary3 summary = SetupWithZones();
             string card = TestSupport.NewFolder();
             Assert.Contains("Prescription exported successfully", Publish(summary, card));
 
@@ -249,11 +256,7 @@ namespace eicSub2404.Tests
         [Fact]
         public void AMaskWithoutPrescriptionsPublishesResourcesOnly()
         {
-            IfoSummary3 summary = ReadSetup(TestSupport.CopyCard("card1"));
-            foRxPoly zones = new foRxPoly("Zones", "N zones", "e1000000-0000-0000-0000-000000000001");
-            zones.CreateValue("N", "UAN 28", FODM_RxTypes.FODM_RX_PRODUCT, "fb000000-0000-0000-0000-000000000001", MPS_UOM_Units.MPS_UOM_gal, 0, 0);
-            zones.AddRecord("POLYGON((-93.5 42.1,-93.495 42.1,-93.495 42.11,-93.5 42.11,-93.5 42.1))", 50);
-            ((foRxs)summary.Rxs).Add(zones.Key, zones);
+            IfoSummary3 summary = SetupWithZones();
             string card = TestSupport.NewFolder();
             eicWriter publisher = (eicWriter)Publisher(card);
             Assert.True(publisher.Publish(summary, FODM_PublishMasks.fpmALL & ~FODM_PublishMasks.fpmRx));
