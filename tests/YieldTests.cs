@@ -29,11 +29,12 @@ namespace eicSub2404.Tests
             return file is RCDGrainFile ? ((RCDGrainFile)file).Parameters : ((RCDCottonFile)file).Parameters;
         }
 
-        // Lists and reads the card as the host does; merge and ignoreLoads, when given, set the import's settings.
-        static foSummaryLoader Read(IfoFODD fodd, foDeviceLoader device, string merge, string ignoreLoads, foCallBack callback, out bool result)
+        // Lists and reads the card (a copy of tests/data/logs unless given) as the host does; merge and ignoreLoads,
+        // when given, set the import's settings.
+        static foSummaryLoader Read(IfoFODD fodd, foDeviceLoader device, string merge, string ignoreLoads, foCallBack callback, out bool result, string card = null)
         {
             fodd.LoadDeviceProperties(device);
-            fodd.ValidateFolder(device, TestSupport.CopyCard("logs"), callback);
+            Assert.True(fodd.ValidateFolder(device, card ?? TestSupport.CopyCard("logs"), callback));
             foreach (IfoFile file in device.Device.Files)
             {
                 if (merge != null) Parameters(file).Set("MergeRegions", merge);
@@ -44,10 +45,10 @@ namespace eicSub2404.Tests
             return loader;
         }
 
-        static foSummaryLoader Read(string key, foDeviceLoader device, string merge, string ignoreLoads)
+        static foSummaryLoader Read(string key, foDeviceLoader device, string merge, string ignoreLoads, string card = null)
         {
             bool result;
-            foSummaryLoader loader = Read(Create(key), device, merge, ignoreLoads, new foCallBack(), out result);
+            foSummaryLoader loader = Read(Create(key), device, merge, ignoreLoads, new foCallBack(), out result, card);
             Assert.True(result);
             return loader;
         }
@@ -142,12 +143,7 @@ namespace eicSub2404.Tests
             }
             foreach (string key in new[] { "GS2GrainYield", "GS2CottonYield" })
             {
-                IfoFODD fodd = Create(key);
-                foDeviceLoader device = new foDeviceLoader();
-                fodd.LoadDeviceProperties(device);
-                Assert.True(fodd.ValidateFolder(device, card, null));
-                foSummaryLoader loader = new foSummaryLoader();
-                Assert.True(fodd.ReadFiles(loader, device.Device.Files, null));
+                foSummaryLoader loader = Read(key, new foDeviceLoader(), null, null, card);
                 Assert.Equal(3, ((foRegion)loader.Summary.Regions[key == "GS2GrainYield" ? "4" : "5"]).Sites.Count);
             }
         }
